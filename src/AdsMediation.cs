@@ -39,7 +39,7 @@ public class AdsMediation : MonoBehaviour
     public bool m_UnityAdsFirst
     {
         get {
-            return GameMain.Instance.GetEnvironmentValue(EnvironmentValue.UnityAd_Proportion) != 0 ? true : false;
+            return GameMain.Instance.GetEnvironmentValue((int)EnvironmentValue.UnityAd_Proportion) != 0 ? true : false;
         }
     }
 

@@ -284,7 +284,7 @@ public class BombBall : MonoBehaviour {
         if (bomb) {
             // Effect is spawned at a fixed height of 3 above the ball's ground position.
             Vector3 bomb_pos = new Vector3(transform.position.x, 3.0f, transform.position.z);
-            EffectType t_EffectType = attack ? EffectType.plasma_attack_splash : EffectType.plasma_bomball_splash;
+            EffectType t_EffectType = attack ? EffectType.fx_bombball_attack : EffectType.plasma_bomball_splash;
             EffectManager.Instance.Create(t_EffectType, bomb_pos, Quaternion.identity);
         }
         PlayManager.Instance.ReleaseBombBall(this);

@@ -141,6 +141,7 @@ public enum EffectType
     bullet_megabot_after,
     fx_megabot_explosion,
     fx_shootdamage_megabot01,
+    plasma_bomball_splash,
 }
 
 public enum EnvironmentType
@@ -153,7 +154,7 @@ public enum EnvironmentType
 
 public enum GameType
 {
-    _FREE_FOR_ALL,
+    _FREEFORALL,
     _LASTMANSTANDING,
     _SURVIVAL,
     _SINGLE,
@@ -211,7 +212,7 @@ public enum PopupType
 
 public enum Quality
 {
-    Fast,
+    Low,
     Medium,
     High,
 }
@@ -269,6 +270,13 @@ public enum TurretState
     IDLE,
     SHOOT,
     DEAD,
+    /// <summary>
+    /// Other names the turret code uses for ENTRANCE, the only state that shows the turret (a new
+    /// turret starts at READY, a carried-on one at INIT).
+    /// </summary>
+    Null = ENTRANCE,
+    INIT = ENTRANCE,
+    READY = ENTRANCE,
 }
 
 public enum WalkState
@@ -370,4 +378,31 @@ public enum _SKILLFUNC
     BOMEBALL = 23,
     TURRET = 24,
     TELEPORT = 25,
+}
+
+/// <summary>
+/// Indexes of the value array of set_environment_value (GameMain.GetEnvironmentValue).
+/// </summary>
+public enum EnvironmentValue
+{
+    packagesale,
+    UnityAd_Proportion,
+}
+
+/// <summary>
+/// Indexes PlayManager.m_DecalPrefab: 0 is the scar left where a robot, drone or Jaco is
+/// destroyed.
+/// </summary>
+public enum DecalType
+{
+    Scar,
+}
+
+public static class Define
+{
+    /// <summary>
+    /// Cannon bullet ids run 1 to 15 as in Player.AllocBulletId (0 means none), so an array
+    /// indexed by id needs 16 entries.
+    /// </summary>
+    public const int MAX_CANNON_BULLET_ID = 16;
 }

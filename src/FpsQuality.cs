@@ -25,8 +25,8 @@ public class FpsQuality : MonoBehaviour {
             m_Count = fps < 22 ? m_Count + 1 : 0;
             if (m_Count >= 300)
             {
-                GameManager.Instance.UpdateQuality(Quality.Fast);
-                GamePlay.Instance.SetQuality(Quality.Fast);
+                GameManager.Instance.UpdateQuality(Quality.Low);
+                GamePlay.Instance.SetQuality(Quality.Low);
                 QualitySettings.vSyncCount = 2;
                 m_Count = 0;
             }

@@ -877,7 +877,7 @@ public class GameMain : MonoBehaviour
             {   // 로비로 돌아오기 전에 보상형 광고
                 GameManager.Instance.m_MyAssetData.m_BeforeAdsRevive = false;
                 yield return StartCoroutine(ShowRewardedVideoAds(true));
-                GameManager.Instance.m_DailyTimes[(int)DailyKind.BeforeAdsRevive] = System.DateTime.Now;
+                GameManager.Instance.m_DailyTimes[(int)SchaduleType.AdsRevive] = System.DateTime.Now;
                 GameManager.Instance.SaveData();
                 LocalPrefs.SetInt("front_ads_playtime", 0);
             }
@@ -1038,7 +1038,7 @@ public class GameMain : MonoBehaviour
     #endregion
 
     #region Ads
-    public void OpenNotice(string message, int type, bool simple = false, float showtime = 1.0f)
+    public void OpenNotice(string message, int type = 0, bool simple = false, float showtime = 1.0f)
     {
         m_DisplayNotice.OpenNotice(message, simple, type, showtime);
     }
@@ -1556,7 +1556,7 @@ public class GameMain : MonoBehaviour
         GameManager.Instance.Send(stream);
     }
 
-    public void DisplayUnlockBot(int botid, bool display, bool shader)
+    public void DisplayUnlockBot(int botid, bool display = true, bool shader = false)
     {
         m_PopupRobotCamera.enabled = display;
 

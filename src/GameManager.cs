@@ -68,7 +68,7 @@ public class GameManager : MonoBehaviour
 	private	float				m_PingTime;
 	private	int					m_Latency;
 
-	public	GameType			m_GameType = GameType._CANNONBALL;
+	public	GameType			m_GameType = GameType._FREEFORALL;
 	
 	public	int					m_SurvivalActivetime = 0;
 	public	int					m_SurvivalOpencycle = 0;
@@ -293,7 +293,7 @@ public class GameManager : MonoBehaviour
 		m_Network.SetProtocol(protocol);
 		m_Network.onPacket	+= OnPacket;
 		m_Network.onDisconnected	+= OnDisconnected;
-		for (int i = (int)SchaduleType.ADSReview; i <= (int)SchaduleType.GOLDADS; ++i)
+		for (int i = (int)SchaduleType.ReviveAdsReset; i <= (int)SchaduleType.GoldAdsReset; ++i)
 			m_DailyTimes[i] = DateTime.MaxValue;
 		m_SelectBot = 10;
 	}
@@ -508,20 +508,20 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	private void UpdateAdsState()
 	{
-		for (int i = (int)SchaduleType.ADSReview; i <= (int)SchaduleType.GOLDADS; ++i)
+		for (int i = (int)SchaduleType.ReviveAdsReset; i <= (int)SchaduleType.GoldAdsReset; ++i)
 		{
 			if (LeftTime((SchaduleType)i).TotalSeconds <= 0.0)
 			{
-				if (i == (int)SchaduleType.ADSReview)
+				if (i == (int)SchaduleType.ReviveAdsReset)
 				{
 					m_MyAssetData.m_DailyReviveCount = 0;
 					m_MyAssetData.m_ReviveCount = 0;
 				}
-				else if (i == (int)SchaduleType.HiddenAd)
+				else if (i == (int)SchaduleType.HiddenAdsReset)
 				{
 					m_MyAssetData.m_HiddenAdsCount = 0;
 				}
-				else if (i == (int)SchaduleType.GOLDADS)
+				else if (i == (int)SchaduleType.GoldAdsReset)
 				{
 					m_MyAssetData.SetInt(AssetType.gold_ads_count, 0);
 				}
@@ -1768,17 +1768,17 @@ public class GameManager : MonoBehaviour
 				if (type == 0)
 				{
 					Instance.m_MyAssetData.m_DailyReviveCount	= count;
-					m_DailyTimes[(int)SchaduleType.ADSReview]	= DateTime.Now.AddSeconds(resettime);
+					m_DailyTimes[(int)SchaduleType.ReviveAdsReset]	= DateTime.Now.AddSeconds(resettime);
 				}
 				else if (type == 1)
 				{
 					Instance.m_MyAssetData.m_HiddenAdsCount	= count;
-					m_DailyTimes[(int)SchaduleType.HiddenAd]	= DateTime.Now.AddSeconds(resettime);
+					m_DailyTimes[(int)SchaduleType.HiddenAdsReset]	= DateTime.Now.AddSeconds(resettime);
 				}
 				else if (type == 2)
 				{
 					Instance.m_MyAssetData.SetInt(AssetType.gold_ads_count, count);
-					m_DailyTimes[(int)SchaduleType.GOLDADS]	= DateTime.Now.AddSeconds(resettime);
+					m_DailyTimes[(int)SchaduleType.GoldAdsReset]	= DateTime.Now.AddSeconds(resettime);
 				}
 			}
 			break;

@@ -141,7 +141,7 @@ public class HUD : MonoBehaviour
 		}
 	}
 
-	public void SetBullet(int bullet, int maxbullet, bool direct)
+	public void SetBullet(int bullet, int maxbullet, bool direct = false)
 	{
 		if (direct)
 		{
@@ -155,7 +155,7 @@ public class HUD : MonoBehaviour
 		m_TextBullet.text = bullet.ToString();
 	}
 
-	public void SetHp(int hp, int maxhp, bool direct)
+	public void SetHp(int hp, int maxhp, bool direct = false)
     {
 		if (direct)
 		{

@@ -300,7 +300,7 @@ public class Jaco : MonoBehaviour {
 			PlayManager.Instance.CreateDisplayNumber(transform.position, damage, 0, critical, (attackerweapon == WeaponType.megabot));
 		}
 
-		if(attackertype == _CHARACTERTYPE.Player) {
+		if(attackertype == _CHARACTERTYPE.Robot) {
 				var pl = PlayManager.Instance.FindPlayer(attackerid);
 				if(pl != null) {
 					if(attackerweapon == WeaponType.flame) {

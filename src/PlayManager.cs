@@ -116,6 +116,14 @@ public class PlayManager : MonoBehaviour
         set { m_CurrentPoint = value; }
     }
 
+    /// <summary>
+    /// The game time in seconds, which the own robot's hit log prints.
+    /// </summary>
+    public float ElapsedTime
+    {
+        get { return Time.time; }
+    }
+
     void Awake()
     {
         // Every pool is created with the same initial size.
@@ -2072,7 +2080,7 @@ public class PlayManager : MonoBehaviour
         }
     }
 
-    public void GetSkillResult(int id, int skillid, int type, float value, float time)
+    public void GetSkillResult(int id, int skillid, int type, float value, float time = 0)
     {
         Player player = FindPlayer(id);
         if (player == null)

@@ -264,7 +264,7 @@ public partial class Player : MonoBehaviour {
 
 									GameManager.Instance.SendChargingObject(m_Id, found.Id(), transform.position.x, transform.position.z);
 
-								}else if(found.Type() == _CHARACTERTYPE.Player) {
+								}else if(found.Type() == _CHARACTERTYPE.Robot) {
 
 									bool powertime_check = found.m_Player.IsPowerTime()? true : false;
 

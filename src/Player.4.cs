@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using _DEVELOPMENT_;
 
 public partial class Player : MonoBehaviour
 {
@@ -881,7 +880,7 @@ public partial class Player : MonoBehaviour
 
 	bool ShootTargetBarrier(Target target)
 	{
-		if(target.Type() != _CHARACTERTYPE.Player)
+		if(target.Type() != _CHARACTERTYPE.Robot)
 			return false;
 		
 		if(!target.Player.IsBarrier())

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BelviVia;
 using UnityEngine.UI;
 using System.Linq;
 
@@ -225,7 +224,7 @@ public partial class Player : MonoBehaviour
 
 					// A player-controlled robot drops a Player found by this narrow search, so
 					// only a held lock-on can send a missile at another player.
-					if(!m_Puppet && target != null && target.Type() == _CHARACTERTYPE.Player) {
+					if(!m_Puppet && target != null && target.Type() == _CHARACTERTYPE.Robot) {
 						target = null;
 					}
 				}
@@ -282,7 +281,7 @@ public partial class Player : MonoBehaviour
 		for (int i = 0; i < list.Length; i++) {
 			// Each type only overrides a lower-ranked best type, so the result does not depend on
 			// list order.
-			if (list[i].Type () == _CHARACTERTYPE.Player || (list[i].Type () == _CHARACTERTYPE.ExplosionItem && besttype != _CHARACTERTYPE.Player) || (list[i].Type () == _CHARACTERTYPE.Jaco && besttype != _CHARACTERTYPE.Player && besttype != _CHARACTERTYPE.ExplosionItem)) {
+			if (list[i].Type () == _CHARACTERTYPE.Robot || (list[i].Type () == _CHARACTERTYPE.ExplosionItem && besttype != _CHARACTERTYPE.Robot) || (list[i].Type () == _CHARACTERTYPE.Jaco && besttype != _CHARACTERTYPE.Robot && besttype != _CHARACTERTYPE.ExplosionItem)) {
 				besttype = list [i].Type ();
 			}
 		}
@@ -344,12 +343,12 @@ public partial class Player : MonoBehaviour
 		return fall;
 	}
 
-	public void SendShootTest(Vector3 targetpos, int targetid, int hitcount, bool cannonskill, _CHARACTERTYPE targettype, WeaponType weapontype, int fall, int bulletid)
+	public void SendShootTest(Vector3 targetpos, int targetid, int hitcount, bool cannonskill, _CHARACTERTYPE targettype, WeaponType weapontype, int fall = 0, int bulletid = 0)
 	{
 		GameManager.Instance.SendShootTest (m_Id, targetpos, targetid, hitcount, (int)targettype, (int)weapontype, bulletid, fall);
 	}
 
-	public void SendShootTest(Vector3 targetpos, int[] targetids, _CHARACTERTYPE[] targettypes, int[] targetcount, WeaponType weapontype, int bulletid)
+	public void SendShootTest(Vector3 targetpos, int[] targetids, _CHARACTERTYPE[] targettypes, int[] targetcount, WeaponType weapontype, int bulletid = 0)
 	{
 		int[] ints = new int[targettypes.Length];
 		for (int i = 0; i < targettypes.Length; i++) {
@@ -383,7 +382,7 @@ public partial class Player : MonoBehaviour
         }
     } 
 
-	private void CreateBullet(WeaponType type, Vector3 pos, Transform target_trans, int count, bool target_barrier, int fall, int bulletid, Vector3 direction, bool lockon = false, Target target = null)
+	private void CreateBullet(WeaponType type, Vector3 pos, Transform target_trans, int count, bool target_barrier, int fall = 0, int bulletid = 0, Vector3 direction = default(Vector3), bool lockon = false, Target target = null)
 	{
 		var bullet = PlayManager.Instance.CreateBullet (type);
 		bullet.SetActive (true);
@@ -523,7 +522,7 @@ public partial class Player : MonoBehaviour
 		}
 	}
 
-	public void UpdateHp(int value, int attackerid, int damage, WeaponType attackerweapon, int shield, bool knockback, bool critical, bool dangerarea, _CHARACTERTYPE attackertype, bool megabotbomb)
+	public void UpdateHp(int value, int attackerid, int damage, WeaponType attackerweapon, int shield, bool knockback = false, bool critical = false, bool dangerarea = false, _CHARACTERTYPE attackertype = _CHARACTERTYPE.None, bool megabotbomb = false)
 	{
 		if (IsDead ()) {
 			return;
@@ -555,12 +554,12 @@ public partial class Player : MonoBehaviour
 		if (shield < m_Shield) {
 			// Shield loss is scaled by 10 into damage units so it can be added to the damage
 			// popup.
-			disshield = (m_Shield - shield) * 10;
+			disshield = ((int)m_Shield - shield) * 10;
 			m_Shield = shield;
 			m_ShieldRecoverTimer = s_ShieldRecoverDelay;
 
 			if (m_HUD != null) {
-				m_HUD.SetShield (m_Shield, m_MaxShield);
+				m_HUD.SetShield ((int)m_Shield, (int)m_MaxShield);
 			}
 		}
 
@@ -608,7 +607,7 @@ public partial class Player : MonoBehaviour
 				m_Shootter = null;
 			}
 		}
-		else if (attackertype == _CHARACTERTYPE.Player) {
+		else if (attackertype == _CHARACTERTYPE.Robot) {
 			var shootter = PlayManager.Instance.FindPlayer(attackerid);
 			if (shootter != null) {
 				m_Shootter = shootter;

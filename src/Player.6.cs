@@ -1,4 +1,3 @@
-using Memlib;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -458,7 +457,7 @@ public partial class Player : MonoBehaviour
 			return;
 		}
 
-		if (m_RobotData._weapon_type == WeaponType.rifle)
+		if (m_RobotData._weapon_type == WeaponType.vulcan)
 		{
 			Matrix4x4 matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(0f, AttackDirectionX, 0f), Vector3.one);
 			Vector3 pos = transform.position + matrix.MultiplyPoint(AttackDistance * Vector3.forward);

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameData;
+using static GameData;
 
 public partial class Player : MonoBehaviour {
   private static float s_DashStopTransitionTime = 0.1f;
@@ -326,7 +326,7 @@ public partial class Player : MonoBehaviour {
     var result2 = Vector3.zero;
     // The laser starts its ray further behind the muzzle than other weapons so walls right at the
     // muzzle still register.
-    float offset = m_RobotData._weapon_type == (int)WeaponType.laser ? 1.75f : 0.5f;
+    float offset = m_RobotData._weapon_type == WeaponType.megabot ? 1.75f : 0.5f;
 
     if (ShootRaycast(dest - forward * (offset), forward, dist + offset, ref result2)) {
       // Distance is measured along the aim direction from the body, not the muzzle, and clamped so

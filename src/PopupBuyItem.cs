@@ -26,7 +26,7 @@ public class PopupBuyItemData
 	/// <param name="shopid"></param>
 	/// <param name="onYesDelegate"></param>
 	/// <param name="onNoDelegate"></param>
-	public PopupBuyItemData(int shopid, PopupBuyItem.OnYesDelegate onYesDelegate, PopupBuyItem.OnNoDelegate onNoDelegate)
+	public PopupBuyItemData(int shopid, PopupBuyItem.OnYesDelegate onYesDelegate, PopupBuyItem.OnNoDelegate onNoDelegate = null)
 	{
 		_shopid = shopid;
 

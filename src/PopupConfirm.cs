@@ -39,7 +39,7 @@ public class PopupConfirmData
 	/// <param name="message"></param>
 	/// <param name="value"></param>
 	/// <param name="onYesDelegate"></param>
-	public PopupConfirmData(PopupType type, string title, string message, int value, PopupConfirm.OnYesDelegate onYesDelegate)
+	public PopupConfirmData(PopupType type, string title, string message, int value = 0, PopupConfirm.OnYesDelegate onYesDelegate = null)
 	{
 		_type = type;
 

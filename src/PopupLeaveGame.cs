@@ -1,5 +1,5 @@
-using GameData;
-using Protocol;
+using static GameData;
+using static Protocol;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -29,7 +29,7 @@ public class PopupQuestionData
     public PopupQuestion.OnYesDelegate _onYesDelegate;
     public PopupQuestion.OnNoDelegate _onNoDelegate;
 
-    public PopupQuestionData(string message, PopupQuestion.OnYesDelegate onYesDelegate, PopupQuestion.OnNoDelegate onNoDelegate)
+    public PopupQuestionData(string message, PopupQuestion.OnYesDelegate onYesDelegate, PopupQuestion.OnNoDelegate onNoDelegate = null)
     {
         _type = PopupType.NORMAL;
         _title = "lobby_mode_popup_title";
@@ -38,7 +38,7 @@ public class PopupQuestionData
         _onNoDelegate = onNoDelegate;
     }
 
-    public PopupQuestionData(PopupType type, string title, string message, int[] value, PopupQuestion.OnYesDelegate onYesDelegate, PopupQuestion.OnNoDelegate onNoDelegate)
+    public PopupQuestionData(PopupType type, string title, string message, int[] value, PopupQuestion.OnYesDelegate onYesDelegate, PopupQuestion.OnNoDelegate onNoDelegate = null)
     {
         _type = type;
         _value = value;

@@ -1,5 +1,5 @@
 using Facebook.Unity;
-using Protocol;
+using static Protocol;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GameData;
+using static GameData;
 
 public class PopupShopData
 {

@@ -1,8 +1,8 @@
-using Protocol;
+using static Protocol;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameData;
+using static GameData;
 using UnityEngine.UI;
 
 public class PopupUnlockData

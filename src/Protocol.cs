@@ -65,6 +65,35 @@ public class Protocol : ScriptableObject
 		public _ELEMENT[] element;
 	};
 
+	/// <summary>
+	/// social_login_result "type": the platform logged in with. Types 0 and 1 are the game
+	/// services' sign-ins, which GameManager answers with a reconnect.
+	/// </summary>
+	public enum SOCIAL_TYPE
+	{
+		facebook = 3,
+	}
+
+	/// <summary>
+	/// social_login_result "result" for Facebook: 0 asks before switching account, success and
+	/// duplication (the id was linked before) both complete the login.
+	/// </summary>
+	public enum SOCIAL_LOGIN
+	{
+		success = 1,
+		duplication = 2,
+	}
+
+	/// <summary>
+	/// create_popup "type" up to 2, kept as GameMain.m_UpdateType: 0 no update, then an offered and
+	/// a forced update.
+	/// </summary>
+	public enum ResultCode
+	{
+		update_normal = 1,
+		update_force = 2,
+	}
+
 	int m_MaxVersion = 0;
 	Dictionary<string, _PROTOCOL> m_Protocol = new Dictionary<string, _PROTOCOL>();
 	Dictionary<int, _PROTOCOL> m_ProtocolBycode = new Dictionary<int, _PROTOCOL>();
@@ -523,6 +552,11 @@ public class Protocol : ScriptableObject
 				}
 
 				m_Value[i] = new _VALUE();
+				// The writer flushes its flag byte before any other type, so a later flag opens a new byte.
+				if (e.type != _ELEMENT._TYPE._BOOL && e.type != _ELEMENT._TYPE._INT4)
+				{
+					shift = 0;
+				}
 				switch (e.type)
 				{
 					case _ELEMENT._TYPE._BOOL:

@@ -29,7 +29,7 @@ public class SPManager : MonoBehaviour
         s_SPManager = this;
     }
 
-    public void Open(string sceneName, object data, string anim)
+    public void Open(string sceneName, object data = null, string anim = "")
     {
         StartCoroutine(OpenScene(sceneName, data, anim));
     }
@@ -38,7 +38,7 @@ public class SPManager : MonoBehaviour
     /// A value other than -1 for onclose only calls the screen's OnClose and leaves it open and
     /// registered.
     /// </summary>
-    public void Close(string sceneName, string anim, OnCloseEventDelegate closeEvent, int onclose = -1)
+    public void Close(string sceneName, string anim = "", OnCloseEventDelegate closeEvent = null, int onclose = -1)
     {
         StartCoroutine(CloseScene(sceneName, anim, closeEvent, onclose));
     }

@@ -305,7 +305,7 @@ public class SceneIngame : SPController
             }
             else
             {
-                Const goalcoin = TableManager.Instance.GetConst("survival_goal_coin");
+                GameData.Const goalcoin = TableManager.Instance.GetConst("survival_goal_coin");
                 float dest = m_SurvivalRemainTimeGauge.fillAmount;
                 // Each step moves by deltaTime/0.25, so a full 0-to-1 sweep takes 0.25 s. Note
                 // that the blend starts from the current fill; the variable named dest is not the
@@ -977,7 +977,7 @@ public class SceneIngame : SPController
             m_TapTimer = 5f;   
     }
 
-    public void SetReload(Sprite weaponicon, bool hide)
+    public void SetReload(Sprite weaponicon = null, bool hide = true)
     {
         m_Reload.SetActive(!hide);
 

@@ -698,7 +698,7 @@ public class SceneMain : SPController {
 				if(result == false)
 				{
 					var cooltime = (int)TableManager.Instance.GetConst("AdGoldCoolTime").value;
-					var lefttime = GameManager.Instance.m_DailyTimes[(int)ContentsType.GoldAds];
+					var lefttime = GameManager.Instance.m_DailyTimes[(int)SchaduleType.GoldAds];
 					
 					// The ad is ready again a cooldown after the last watch; with a 300 s cooldown
 					// and the last watch at 12:00:00, at 12:03:20 it shows 1m 40s.
@@ -739,7 +739,7 @@ public class SceneMain : SPController {
 		}
 	}
 	
-	public void SetFacebookFace(bool login, string face)
+	public void SetFacebookFace(bool login, string face = "")
 	{
 		for(int i = 0; i < m_FacebookFace.Length; ++i) {
 			m_FacebookFace[i].SetActive(login);

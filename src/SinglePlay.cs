@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameData;
+using static GameData;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class SinglePlay : MonoBehaviour {
@@ -205,11 +205,11 @@ public class SinglePlay : MonoBehaviour {
 
         // 소환 물량을 가져온다. 
         int add = 0;
-        foreach(KeyValuePair<int,Parts> kv in TableManager.Instance.m_Parts)
+        foreach(KeyValuePair<int,GameData.Parts> kv in TableManager.Instance.m_Parts)
             add += kv.Value.itemspawnzonecount;
         int ran = UnityEngine.Random.RandomRange(0,add);
 
-        foreach(KeyValuePair<int, Parts> kv in TableManager.Instance.m_Parts)
+        foreach(KeyValuePair<int, GameData.Parts> kv in TableManager.Instance.m_Parts)
         {
             var item = kv.Value;
             ran -= item.itemspawnzonecount;
@@ -1232,7 +1232,7 @@ public class SinglePlay : MonoBehaviour {
 		PlayManager.Instance.CannonCrashResult(attackerid, targetid, hp, hit_point, shield, bulletid, iscritical, weapontype, targettype);
 	}
 
-	public void RobotDead(Player p, Player attacker, bool holedead)
+	public void RobotDead(Player p, Player attacker, bool holedead = false)
 	{
 		if (attacker != null) UpdateKill(attacker);
 		if( holedead ) {
@@ -1480,7 +1480,7 @@ public class SinglePlay : MonoBehaviour {
     public void DoParts(Player p, int spawnitemid)
     {
 
-		Parts parts = TableManager.Instance.GetParts(spawnitemid);
+		GameData.Parts parts = TableManager.Instance.GetParts(spawnitemid);
 		int updown = 0;
 		int coll_count = parts.collectioncount;	// 실제로 스킬에 반영되는 갯수
 		int att_mycount = 0;

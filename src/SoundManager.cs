@@ -113,7 +113,7 @@ public class SoundManager : MonoBehaviour
     /// <param name="loop">반복출력</param>
     /// <param name="replay">실행중에 다시 재생할꺼면 ture</param>
 
-    public void Play(string name, float volume, bool loop, bool replay=false, bool bgm = false)
+    public void Play(string name, float volume = 1.0f, bool loop = false, bool replay=false, bool bgm = false)
     {
         if (name == null || Sounds.ContainsKey(name) == false)
             return;

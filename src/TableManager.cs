@@ -165,7 +165,7 @@ public class TableManager : MonoBehaviour {
     {
         foreach (var item in m_Country)
         {
-            if (item.Value.lan.GetIngameText() == lan)
+            if (StringUtil.GetIngameText(item.Value.lan) == lan)
             {
                 return item.Value;
             }

@@ -206,7 +206,7 @@ public class UIRobotSlot : MonoBehaviour {
         // Gold shows only when unlocked, the per-robot timer (schedule slot by id % 10) has run
         // out, and in the lobby.
         bool show = GameManager.Instance.m_MyAssetData.GetRobotUnlock(m_RobotId) != 0
-            && GameManager.Instance.LeftTime((SchaduleType)(SchaduleType.LOBBY_ALBA_BOT_1 + (m_RobotId % 10))).TotalSeconds <= 0
+            && GameManager.Instance.LeftTime((SchaduleType)(SchaduleType.Gather10 + (m_RobotId % 10))).TotalSeconds <= 0
             && GameManager.Instance.IsLobby();
         SetAlbaBot((show ? 0 : 2));
 
@@ -222,7 +222,7 @@ public class UIRobotSlot : MonoBehaviour {
             if (m_AlbaBotState != 1 && GameManager.Instance.IsLobby())
             {
                 bool unlock = GameManager.Instance.m_MyAssetData.GetRobotUnlock(m_RobotId) == 0 ? false : true;
-                bool timer = GameManager.Instance.LeftTime((SchaduleType)(SchaduleType.LOBBY_ALBA_BOT_1 + (m_RobotId % 10))).TotalSeconds <= 0 ? true : false;
+                bool timer = GameManager.Instance.LeftTime((SchaduleType)(SchaduleType.Gather10 + (m_RobotId % 10))).TotalSeconds <= 0 ? true : false;
                 bool need = unlock && timer;
 
                 if (show != need)

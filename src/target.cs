@@ -122,7 +122,7 @@ public class Target : MonoBehaviour
     }
 
     // 거리 체크
-    public void CheckDistance(Vector3 pos, float distance, ref Target best_target, ref float best_len, bool inbunker)
+    public void CheckDistance(Vector3 pos, float distance, ref Target best_target, ref float best_len, bool inbunker = false)
     {
         if (!TargetState(inbunker))
             return;
@@ -170,7 +170,7 @@ public class Target : MonoBehaviour
     }
 
     // 거리 체크
-    public bool CheckDistance(Vector3 pos, float distance, bool inbunker)
+    public bool CheckDistance(Vector3 pos, float distance, bool inbunker = false)
     {
         if (!TargetState(inbunker))
             return false;
@@ -184,7 +184,7 @@ public class Target : MonoBehaviour
     /// Sends one report per non-null reference; a human shooter also marks the explosion item to
     /// make a wave when destroyed.
     /// </summary>
-    public void SendShootTest(Player shooter, Vector3 dest, int hitcount, WeaponType weapontype, int fall, int bulletid)
+    public void SendShootTest(Player shooter, Vector3 dest, int hitcount, WeaponType weapontype, int fall = 0, int bulletid = 0)
     {
         if(m_Player != null)
         {
