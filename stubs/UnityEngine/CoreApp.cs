@@ -350,8 +350,7 @@ namespace UnityEngine.SceneManagement
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
 		{
 			var op = new AsyncOperation();
-			LoadScene(sceneName, mode);
-			op.Complete();
+			Loop.s_PendingLoads.Add(() => LoadScene(sceneName, mode), op);
 			return op;
 		}
 	}

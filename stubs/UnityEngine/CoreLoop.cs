@@ -191,6 +191,8 @@ namespace UnityEngine
 		static readonly List<(Object obj, float at)> s_Destroys = new List<(Object, float)>();
 		static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
 		internal static float s_LevelLoadTime;
+		// Asynchronous scene loads: loaded at the start of the next frame, done once their objects have started.
+		internal static readonly Dictionary<Action, AsyncOperation> s_PendingLoads = new Dictionary<Action, AsyncOperation>();
 
 		internal sealed class Invocation
 		{
@@ -237,11 +239,15 @@ namespace UnityEngine
 			Time.time += Time.deltaTime;
 			Time.unscaledTime += dt;
 			Time.realtimeSinceStartup += dt;
+			var loads = s_PendingLoads.ToArray();
+			s_PendingLoads.Clear();
+			foreach (var load in loads) load.Key();
 			s_Behaviours.RemoveAll(b => b.m_Destroyed);
 			MonoBehaviour[] all = s_Behaviours.ToArray();
 
 			foreach (MonoBehaviour mb in all)
 				if (!mb.m_Started && Live(mb)) { mb.m_Started = true; Call(mb, "Start"); }
+			foreach (var load in loads) load.Value.Complete();
 			foreach (MonoBehaviour mb in all) if (mb.m_Started && Live(mb)) Call(mb, "FixedUpdate");
 			foreach (MonoBehaviour mb in all) if (mb.m_Started && Live(mb)) Call(mb, "Update");
 			foreach (MonoBehaviour mb in all) RunInvokes(mb);
@@ -302,6 +308,7 @@ namespace UnityEngine
 			s_Behaviours.Clear();
 			s_Destroys.Clear();
 			s_Scenes.Clear();
+			s_PendingLoads.Clear();
 			Time.time = Time.unscaledTime = 0f;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;

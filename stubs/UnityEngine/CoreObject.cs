@@ -167,7 +167,9 @@ namespace UnityEngine
 				foreach (Component c in go.m_Components)
 					if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) result.Add(c);
 			}
-			return result.ToArray();
+			Array typed = Array.CreateInstance(type, result.Count);
+			for (int i = 0; i < result.Count; i++) typed.SetValue(result[i], i);
+			return (Object[])typed;
 		}
 	}
 

@@ -1,0 +1,186 @@
+// The start: Unity's part and no more. It creates the Launch object of the first scene, registers
+// what the "Title" scene holds (GameMain with the components it takes from its own GameObject,
+// SPManager with the lobby's screens, InAppPurchaser), giving every serialized reference a blank
+// placeholder in place of the scene's art, and runs the frame loop, printing the log.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+
+public static class Host
+{
+	// The scene names of the screens that SPManager opens, where they differ from the class name.
+	static readonly Dictionary<Type, string> s_SceneNames = new Dictionary<Type, string>
+	{
+		{ typeof(SceneMain), "Main" }, { typeof(SceneMatchingWait), "MatchingWait" },
+		{ typeof(SceneRanking), "SceneRank" },
+	};
+
+	const int Robots = 6;
+	static Dictionary<Type, Component> s_Scene = new Dictionary<Type, Component>();
+	static readonly Dictionary<Type, Component> s_Prefabs = new Dictionary<Type, Component>();
+	static List<GameObject> s_Inactive = new List<GameObject>();
+	static Transform s_Root;
+
+	// Registers the scenes and creates the first scene's Launch object.
+	public static void Start(string address = null, ushort port = 0)
+	{
+		s_Scene.Clear();
+		s_Prefabs.Clear();
+		Loop.RegisterScene("Title", () => BuildTitle(address, port));
+		Loop.RegisterScene("Gameplay", BuildGameplay);
+		new GameObject("Launch").AddComponent<Launch>();
+	}
+
+	// The Title scene: GameMain with the components it takes from its own GameObject, the sound, the
+	// purchaser, and SPManager with every screen of the game, all under the root that GameMain keeps.
+	static void BuildTitle(string address, ushort port)
+	{
+		Build("Title", new[] { typeof(GameMain), typeof(Gamelib.Facebook), typeof(AdsMediation), typeof(Gamelib.FacebookAudienceNetwork),
+			typeof(Gamelib.UnityAds), typeof(Gamelib.AdMob), typeof(WWWImage) }, typeof(SPManager), typeof(SoundManager), typeof(InAppPurchaser));
+		// The lobby's robot slots show robots 10 to 15.
+		SceneMain lobby = (SceneMain)s_Scene[typeof(SceneMain)];
+		for (int i = 0; i < Robots; i++) lobby.m_UIRobotSlot[i].m_RobotId = 10 + i;
+		GameMain game = (GameMain)s_Scene[typeof(GameMain)];
+		if (address != null) game.m_Address = address;
+		if (port != 0) game.m_Port = port;
+	}
+
+	// The Gameplay scene: the match's managers, and the robots' prefabs that the lobby shows too.
+	static void BuildGameplay()
+	{
+		Build("Gameplay", new[] { typeof(GamePlay) }, typeof(PlayManager), typeof(SinglePlay), typeof(EffectManager), typeof(CameraEffect));
+		((PlayManager)s_Scene[typeof(PlayManager)]).m_NewPlayerPrefab = Enumerable.Range(0, Robots)
+			.Select(i => Prefab(typeof(Player), typeof(Animator), typeof(DistanceFade), typeof(Blink), typeof(AIControl), typeof(Rigidbody), typeof(UnityEngine.AI.NavMeshAgent))).ToArray();
+	}
+
+	// A prefab: an inactive object with these components, waiting to be instantiated.
+	static GameObject Prefab(params Type[] types)
+	{
+		GameObject prefab = new GameObject(types[0].Name);
+		prefab.SetActive(false);
+		UnityEngine.Object.DontDestroyOnLoad(prefab);
+		foreach (Type t in types)
+		{
+			Component c = prefab.AddComponent(t);
+			if (t.Assembly == typeof(GameMain).Assembly) Fill(c);
+		}
+		return prefab;
+	}
+
+	// Creates a scene's objects: the first GameObject with its components, then one object for each other type.
+	static void Build(string scene, Type[] first, params Type[] types)
+	{
+		s_Scene = s_Scene.Where(p => p.Value).ToDictionary(p => p.Key, p => p.Value);
+		s_Inactive.Clear();
+		s_Root = new GameObject(scene).transform;
+		GameObject main = Create(first[0]).gameObject;
+		foreach (Type t in first.Skip(1)) s_Scene[t] = main.AddComponent(t);
+		foreach (Type t in types) Create(t);
+		if (s_Scene.TryGetValue(typeof(SPManager), out Component manager))
+			((SPManager)manager).Scenes = typeof(SPController).Assembly.GetTypes()
+				.Where(t => t.IsSubclassOf(typeof(SPController)) && !t.IsAbstract)
+				.Select(t => (SPController)Create(t)).ToArray();
+		foreach (Component c in s_Scene.Values.ToArray()) if (c.transform.root == s_Root) Fill(c);
+		foreach (GameObject go in s_Inactive) go.SetActive(true);
+	}
+
+	// A scene object of a game type: one per type, as the scene holds it; screens start hidden.
+	static Component Create(Type type)
+	{
+		if (s_Scene.TryGetValue(type, out Component c)) return c;
+		GameObject go = new GameObject(type.Name);
+		go.SetActive(false);
+		go.transform.SetParent(s_Root, false);
+		c = go.AddComponent(type);
+		s_Scene[type] = c;
+		if (c is SPController sp) sp.SceneName = s_SceneNames.TryGetValue(type, out string n) ? n : type.Name;
+		else s_Inactive.Add(go);
+		return c;
+	}
+
+	// Gives each empty serialized field a blank placeholder, as a scene's reference to art would be.
+	static void Fill(Component owner)
+	{
+		for (Type t = owner.GetType(); t != null && t.Assembly == typeof(GameMain).Assembly; t = t.BaseType)
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || !IsEmpty(f.GetValue(owner))) continue;
+				object value;
+				if (f.FieldType == typeof(string)) value = string.Empty;
+				else if (f.FieldType.IsArray && Placeholder(f.FieldType.GetElementType(), f.Name, owner, true) is object e)
+				{
+					// As many entries as the lobby has robots, the longest list the start path indexes.
+					Array a = Array.CreateInstance(f.FieldType.GetElementType(), Robots);
+					for (int i = 0; i < Robots; i++) a.SetValue(i == 0 ? e : Placeholder(f.FieldType.GetElementType(), f.Name + i, owner, true), i);
+					value = a;
+				}
+				else value = f.FieldType.IsArray ? null : Placeholder(f.FieldType, f.Name, owner);
+				if (value != null) f.SetValue(owner, value);
+			}
+		}
+	}
+
+	static bool IsEmpty(object v) { return v == null || (v is UnityEngine.Object o && !o) || (v is Array a && a.Length == 0); }
+
+	static readonly HashSet<Type> s_Filling = new HashSet<Type>();
+
+	// An entry of a list of the game's components is an object of its own under the owner, as a slot is.
+	static object Placeholder(Type type, string name, Component owner, bool entry = false)
+	{
+		if (entry && typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameMain).Assembly && !type.IsAbstract && s_Filling.Add(type))
+		{
+			Component slot = Child(name, owner).AddComponent(type);
+			Fill(slot);
+			s_Filling.Remove(type);
+			return slot;
+		}
+		if (type == typeof(GameObject))
+		{
+			// A prefab named after a component of the game (m_HUDPrefab) carries that component.
+			Type named = name.EndsWith("Prefab") ? typeof(GameMain).Assembly.GetType(name.Replace("m_", "").Replace("Prefab", "")) : null;
+			return named != null && typeof(Component).IsAssignableFrom(named) ? Prefab(named) : Child(name, owner);
+		}
+		if (type == typeof(Transform) || type == typeof(RectTransform)) return Child(name, owner).transform;
+		if (!typeof(Component).IsAssignableFrom(type))
+			return typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
+		if (type.IsAbstract) return null;
+		if (type.Assembly == typeof(GameObject).Assembly) return Child(name, owner).AddComponent(type);
+		if (s_Scene.TryGetValue(type, out Component c) && c) return c;
+		if (s_Prefabs.TryGetValue(type, out c) && c) return c;
+		// Not one of the scene's objects: a prefab.
+		s_Prefabs[type] = c = Prefab(type).GetComponent(type);
+		return c;
+	}
+
+	static GameObject Child(string name, Component owner)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(owner.transform, false);
+		return go;
+	}
+
+	// Runs the frame loop in real time (the game's network waits are real) until seconds have passed or done() holds.
+	public static void Run(float seconds, Func<bool> done = null)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (clock.Elapsed.TotalSeconds < seconds && (done == null || !done()))
+		{
+			Loop.Frame();
+			int wait = (int)(Time.realtimeSinceStartup * 1000 - clock.ElapsedMilliseconds);
+			if (wait > 0) Thread.Sleep(wait);
+		}
+	}
+
+	// host [seconds=20] [address] [port]
+	public static void Main(string[] args)
+	{
+		Start(args.Length > 1 ? args[1] : null, args.Length > 2 ? ushort.Parse(args[2]) : (ushort)0);
+		Run(args.Length > 0 ? float.Parse(args[0]) : 20f);
+		UnityEngine.Debug.Log("online: " + GameManager.Instance.IsOnline() + ", lobby: " + GameManager.Instance.IsLobby());
+	}
+}
