@@ -168,10 +168,11 @@ public static class Host
 	public static void Run(float seconds, Func<bool> done = null)
 	{
 		Stopwatch clock = Stopwatch.StartNew();
+		float start = Time.realtimeSinceStartup;
 		while (clock.Elapsed.TotalSeconds < seconds && (done == null || !done()))
 		{
 			Loop.Frame();
-			int wait = (int)(Time.realtimeSinceStartup * 1000 - clock.ElapsedMilliseconds);
+			int wait = (int)((Time.realtimeSinceStartup - start) * 1000 - clock.ElapsedMilliseconds);
 			if (wait > 0) Thread.Sleep(wait);
 		}
 	}
