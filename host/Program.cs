@@ -57,12 +57,11 @@ public static class Host
 			.Select(i => Prefab(typeof(Player), typeof(Animator), typeof(DistanceFade), typeof(Blink), typeof(AIControl), typeof(Rigidbody), typeof(UnityEngine.AI.NavMeshAgent))).ToArray();
 	}
 
-	// A prefab: an inactive object with these components, waiting to be instantiated.
+	// A prefab: an asset with these components, waiting to be instantiated.
 	static GameObject Prefab(params Type[] types)
 	{
 		GameObject prefab = new GameObject(types[0].Name);
-		prefab.SetActive(false);
-		UnityEngine.Object.DontDestroyOnLoad(prefab);
+		Loop.MakeAsset(prefab);
 		foreach (Type t in types)
 		{
 			Component c = prefab.AddComponent(t);

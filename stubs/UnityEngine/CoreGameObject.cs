@@ -15,6 +15,7 @@ namespace UnityEngine
 		internal static readonly List<GameObject> s_All = new List<GameObject>();
 		internal readonly List<Component> m_Components = new List<Component>();
 		internal bool m_DontDestroy;
+		internal bool m_Asset;
 		bool m_ActiveSelf = true;
 		Transform m_Transform;
 
@@ -78,7 +79,7 @@ namespace UnityEngine
 		public bool activeSelf { get { return m_ActiveSelf; } }
 		public bool activeInHierarchy
 		{
-			get { return m_ActiveSelf && !m_Destroyed && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy); }
+			get { return m_ActiveSelf && !m_Destroyed && !m_Asset && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy); }
 		}
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public UnityEngine.SceneManagement.Scene scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene(); } }

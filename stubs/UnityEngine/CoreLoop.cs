@@ -213,6 +213,10 @@ namespace UnityEngine
 			s_Destroys.Add((obj, Time.time + t));
 		}
 
+		// Makes a new, still empty GameObject an asset (a prefab): active in itself, but outside the
+		// world, so none of its scripts runs until Instantiate makes a copy in the world.
+		public static void MakeAsset(GameObject go) { go.m_Asset = true; go.m_DontDestroy = true; }
+
 		// What a scene holds: host/ and tests register a builder for each scene name that loading calls.
 		public static void RegisterScene(string name, Action build) { s_Scenes[name] = build; }
 		internal static bool BuildScene(string name)
