@@ -54,7 +54,7 @@ public static class Host
 	{
 		Build("Gameplay", new[] { typeof(GamePlay) }, typeof(PlayManager), typeof(SinglePlay), typeof(EffectManager), typeof(CameraEffect));
 		((PlayManager)s_Scene[typeof(PlayManager)]).m_NewPlayerPrefab = Enumerable.Range(0, Robots)
-			.Select(i => Prefab(typeof(Player), typeof(Animator), typeof(DistanceFade), typeof(Blink), typeof(AIControl), typeof(Rigidbody), typeof(UnityEngine.AI.NavMeshAgent))).ToArray();
+			.Select(i => Prefab(typeof(Player), typeof(Target), typeof(Animator), typeof(DistanceFade), typeof(Blink), typeof(AIControl), typeof(Rigidbody), typeof(UnityEngine.AI.NavMeshAgent))).ToArray();
 	}
 
 	// A prefab: an asset with these components, waiting to be instantiated.
@@ -118,7 +118,7 @@ public static class Host
 					for (int i = 0; i < Robots; i++) a.SetValue(i == 0 ? e : Placeholder(f.FieldType.GetElementType(), f.Name + i, owner, true), i);
 					value = a;
 				}
-				else value = f.FieldType.IsArray ? null : Placeholder(f.FieldType, f.Name, owner);
+				else value = f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Placeholder(f.FieldType, f.Name, owner);
 				if (value != null) f.SetValue(owner, value);
 			}
 		}

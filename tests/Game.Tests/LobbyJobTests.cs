@@ -1,10 +1,29 @@
 using System.Linq;
+using Facebook.Unity;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 using Xunit;
 
 [Collection("world")]
 public class LobbyJobTests
 {
+	// A screen is shown once SPManager has run its opening and enabled it.
+	static bool Shown<T>() where T : SPController { return World.Screen<T>().gameObject.activeSelf; }
+
+	// Scene values host/'s blank placeholders lack: the question and confirm popups' (empty) type lists, the
+	// notice slot prefab and the robots' Target, as the scenes hold them.
+	static void Scene()
+	{
+		World.Screen<PopupQuestion>().m_PopupTypeData = World.Screen<PopupConfirm>().m_PopupTypeData = new PopupTypeData[0];
+		GameObject slot = new GameObject("NoticeSlot");
+		NoticeSlot notice = slot.AddComponent<NoticeSlot>();
+		notice.m_Root = new[] { new GameObject(), new GameObject(), new GameObject() };
+		notice.m_TextMessage = notice.m_Root.Select(r => r.AddComponent<UnityEngine.UI.Text>()).ToArray();
+		notice.m_FadeCanvas = slot.AddComponent<FadeCanvas>();
+		GameMain.Instance.m_DisplayNotice.m_SlotPrefab = slot;
+		foreach (GameObject robot in PlayManager.Instance.m_NewPlayerPrefab) robot.AddComponent<Target>();
+	}
+
 	[Fact]
 	public void GuestAccountIsCreatedAndLogsInToTheLobby()
 	{
@@ -15,6 +34,238 @@ public class LobbyJobTests
 			Assert.Equal(1, w.Received("create_account"));
 			Assert.Equal(1, w.Received("login_account"));
 			Assert.True(SPManager.Instance.IsActive("Main"));
+		}
+	}
+
+	[Fact]
+	public void GooglePlaySignInTiesThePlayerIdToTheAccount()
+	{
+		LocalUser.SetTestUser("g-player", "Gamer");
+		try
+		{
+			using (World w = World.Lobby())
+			{
+				GameServer.Account account = w.Server.Accounts.Single();
+				w.RunUntil(() => account.GooglePlayId != null);
+				Assert.Equal("g-player", w.Last("googleplay_login").Stream.GetString("googleplayid"));
+				Assert.Equal("g-player", account.GooglePlayId);
+			}
+		}
+		finally { LocalUser.SetTestUser(null, null); }
+	}
+
+	[Fact]
+	public void GooglePlayIdOfAnotherAccountLogsBackInToIt()
+	{
+		LocalUser.SetTestUser("g-player", "Gamer");
+		try
+		{
+			using (World w = World.Lobby())
+			{
+				Scene();
+				string first = LocalPrefs.GetString("authid", string.Empty);
+				w.RunUntil(() => w.Server.Accounts.Single().GooglePlayId != null);
+				World.Screen<SceneMain>().ClickOption();
+				w.RunUntil(Shown<PopupOption>);
+				World.Screen<PopupOption>().Reset();
+				w.RunUntil(() => w.Received("login_account") == 3 && GameManager.Instance.IsLobby(), 20f);
+				Assert.Equal(first, LocalPrefs.GetString("authid", string.Empty));
+				Assert.Equal(2, w.Server.Accounts.Count);
+			}
+		}
+		finally { LocalUser.SetTestUser(null, null); }
+	}
+
+	[Fact]
+	public void FacebookLoginFromTheOptionsTiesTheAccount()
+	{
+		FB.SetTestUser("fb-player", "token");
+		try
+		{
+			using (World w = World.Lobby())
+			{
+				GameServer.Account account = w.Server.Accounts.Single();
+				World.Screen<PopupOption>().ClickFacebookLogin();
+				w.RunUntil(() => GameManager.Instance.m_FacebookLogin == 1);
+				Assert.Equal("fb-player", account.FacebookId);
+				Assert.Equal(1, w.Received("facebook_login"));
+			}
+		}
+		finally { FB.SetTestUser(null, null); }
+	}
+
+	[Fact]
+	public void ResetLogsInAsANewGuest()
+	{
+		using (World w = World.Lobby())
+		{
+			Scene();
+			string first = LocalPrefs.GetString("authid", string.Empty);
+			World.Screen<SceneMain>().ClickOption();
+			w.RunUntil(Shown<PopupOption>);
+			World.Screen<PopupOption>().ClickReset();
+			w.RunUntil(Shown<PopupQuestion>);
+			World.Screen<PopupQuestion>().ClickConfirm();
+			w.RunUntil(() => w.Received("login_account") == 2 && GameManager.Instance.IsLobby(), 20f);
+			GameServer.Account account = w.Server.FindAccount(LocalPrefs.GetString("authid", string.Empty));
+			Assert.NotEqual(first, account.AuthId);
+			Assert.Equal(2, w.Server.Accounts.Count);
+			Assert.Equal(2, w.Received("create_account"));
+		}
+	}
+
+	[Fact]
+	public void NicknameChangeIsSavedByTheServer()
+	{
+		using (World w = World.Lobby())
+		{
+			World.Screen<SceneMain>().ClickNicknameChange();
+			w.RunUntil(Shown<PopupNicknameChange>);
+			PopupNicknameChange popup = World.Screen<PopupNicknameChange>();
+			popup.m_InputField.text = "Robo_1";
+			popup.EndEditNickname();
+			w.RunUntil(() => !SPManager.Instance.IsActive("PopupNicknameChange"));
+			Assert.Equal("Robo_1", w.Server.Accounts.Single().Nickname);
+			Assert.Equal("Robo_1", GameManager.Instance.m_MyAssetData.GetString(AssetType.nickname));
+		}
+	}
+
+	[Fact]
+	public void LanguageChangeIsSentAndShown()
+	{
+		using (World w = World.Lobby())
+		{
+			World.Screen<SceneMain>().ClickOption();
+			w.RunUntil(Shown<PopupOption>);
+			World.Screen<PopupOption>().ClickLanguage(Language.de);
+			w.RunUntil(() => w.Received("update_language") > 0);
+			Assert.Equal("de", w.Last("update_language").Stream.GetString("language"));
+			Assert.Equal(Language.de, GameMain.Instance.m_Language);
+			Assert.Equal("de", UIDisplayText.m_Language);
+		}
+	}
+
+	[Fact]
+	public void CountryChangeIsSent()
+	{
+		using (World w = World.Lobby())
+		{
+			World.Screen<SceneMain>().ClickOption();
+			w.RunUntil(Shown<PopupOption>);
+			World.Screen<PopupOption>().ClickCountry(2);
+			w.RunUntil(() => w.Server.Accounts.Single().CountryCode == 2);
+			Assert.Equal(2, GameManager.Instance.m_CountryCode);
+		}
+	}
+
+	[Fact]
+	public void GraphicsSoundAndSensitivityAreKept()
+	{
+		using (World w = World.Lobby())
+		{
+			Scene();
+			World.Screen<SceneMain>().ClickOption();
+			w.RunUntil(Shown<PopupOption>);
+			PopupOption option = World.Screen<PopupOption>();
+			option.ClickGraphic(2);
+			option.ClickSound(2);
+			option.ClickOpenSubPopup(4);
+			option.m_MouseSlider.maxValue = 200f;
+			option.m_MouseSlider.value = 72f;
+			option.SliderValueChange();
+			Assert.Equal(Quality.Low, GameManager.Instance.m_Quality);
+			Assert.Equal(0, LocalPrefs.GetInt("quality", -1));
+			Assert.Equal(2, LocalPrefs.GetInt("sound", -1));
+			Assert.Equal(70, LocalPrefs.GetInt("sensitive", -1));
+		}
+	}
+
+	[Fact]
+	public void HelpFromTheOptionsOpensAndCloses()
+	{
+		using (World w = World.Lobby())
+		{
+			Scene();
+			World.Screen<SceneMain>().ClickOption();
+			w.RunUntil(Shown<PopupOption>);
+			World.Screen<PopupOption>().ClickHelp();
+			w.RunUntil(Shown<SceneHelp>);
+			Assert.True(GameManager.Instance.m_HelpScene);
+			World.Screen<SceneHelp>().ClickClose();
+			w.RunUntil(() => !SPManager.Instance.IsActive("SceneHelp"));
+			Assert.False(GameManager.Instance.m_HelpScene);
+			Assert.False(SPManager.Instance.IsActive("PopupOption"));
+		}
+	}
+
+	[Fact]
+	public void SupportRestoreAndExit()
+	{
+		using (World w = World.Lobby())
+		{
+			Scene();
+			World.Screen<SceneMain>().ClickOption();
+			w.RunUntil(Shown<PopupOption>);
+			PopupOption option = World.Screen<PopupOption>();
+			option.ClickSupport();
+			Assert.Contains("consultCn=" + GameManager.Instance.UserCode, Application.lastOpenedURL);
+			// A purchase the store still holds open is sent again for the server to check.
+			UnityEngine.Purchasing.UnityPurchasing.SimulatePurchase("warbot.gold_1", "t1", "{\"Store\":\"AppleAppStore\",\"Payload\":\"p1\"}");
+			option.ClickPurchaseRestore();
+			w.RunUntil(Shown<PopupQuestion>);
+			World.Screen<PopupQuestion>().ClickConfirm();
+			w.RunUntil(() => w.Received("purchase_complete_ios") > 0);
+			Assert.Equal("p1", w.Last("purchase_complete_ios").Stream.GetString("payload"));
+			w.RunUntil(Shown<PopupConfirm>);
+			World.Screen<PopupConfirm>().ClickConfirm();
+			option.ClickClose();
+			w.RunUntil(() => !SPManager.Instance.IsActive("PopupOption"));
+			Input.PressKey(KeyCode.Escape);
+			w.RunUntil(Shown<PopupQuestion>);
+			World.Screen<PopupQuestion>().ClickConfirm();
+			w.RunUntil(() => Application.isQuitting);
+		}
+	}
+
+	[Fact]
+	public void SelectingARobotMakesItTheOneToPlay()
+	{
+		using (World w = World.Lobby())
+		{
+			World.Screen<SceneMain>().m_UIRobotSlot[4].ClickSelect();
+			Assert.Equal(14, GameManager.Instance.SelectBot);
+		}
+	}
+
+	[Fact]
+	public void UnlockingARobotSpendsGold()
+	{
+		using (World w = World.Lobby())
+		{
+			Scene();
+			World.Screen<SceneMain>().m_UIRobotSlot[4].ClickLock();
+			w.RunUntil(Shown<PopupUnlock>);
+			World.Screen<PopupUnlock>().ClickConfirm();
+			w.RunUntil(Shown<PopupUnlockResult>);
+			Assert.Equal(1, GameManager.Instance.m_MyAssetData.GetRobotUnlock(14));
+			Assert.Equal(0, GameManager.Instance.m_MyAssetData.GetInt(AssetType.point));
+			Assert.Contains(14, w.Server.Accounts.Single().Unlocked);
+		}
+	}
+
+	[Fact]
+	public void UnlockWithTooLittleGoldOpensTheShop()
+	{
+		using (World w = World.Lobby())
+		{
+			Scene();
+			World.Screen<SceneMain>().m_UIRobotSlot[5].ClickLock();
+			w.RunUntil(Shown<PopupUnlock>);
+			World.Screen<PopupUnlock>().ClickConfirm();
+			w.RunUntil(Shown<PopupQuestion>);
+			World.Screen<PopupQuestion>().ClickConfirm();
+			w.RunUntil(Shown<PopupShop>);
+			Assert.Equal(0, w.Received("robot_unlock_request"));
 		}
 	}
 }
