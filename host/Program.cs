@@ -20,7 +20,16 @@ public static class Host
 	};
 
 	const int Robots = 6;
+	static readonly string[] s_Sounds =
+	{
+		"bgm_1", "bgm_2", "bgm_3", "bgm_4", "snd_barricadecrash", "snd_bot_unlock", "snd_buy_result_1", "snd_buy_result_2", "snd_buy_result_3",
+		"snd_buy_result_gold", "snd_drone_grenade_bomb", "snd_drone_laser_shot", "snd_drone_scourge_bomb", "snd_drone_vulcan_shot",
+		"snd_enable_result", "snd_gamestart", "snd_get_medal", "snd_gold_count_up", "snd_item_spawn_generator", "snd_lastmanstanding_zonemove",
+		"snd_lobby_take_gold", "snd_mega_shotlaser", "snd_robot_explosion_2", "snd_roulette_rotate", "snd_roulette_rotate_short",
+		"snd_skill_drone", "snd_stage_coin_1", "snd_stage_coin_3", "snd_stage_exit", "snd_stage_map", "snd_survival_gold_drop",
+	};
 	static Dictionary<Type, Component> s_Scene = new Dictionary<Type, Component>();
+	static readonly HashSet<GameObject> s_Assets = new HashSet<GameObject>();
 	static readonly Dictionary<Type, Component> s_Prefabs = new Dictionary<Type, Component>();
 	static List<GameObject> s_Inactive = new List<GameObject>();
 	static Transform s_Root;
@@ -30,6 +39,7 @@ public static class Host
 	{
 		s_Scene.Clear();
 		s_Prefabs.Clear();
+		s_Assets.Clear();
 		Loop.RegisterScene("Title", () => BuildTitle(address, port));
 		Loop.RegisterScene("Gameplay", BuildGameplay);
 		new GameObject("Launch").AddComponent<Launch>();
@@ -40,21 +50,51 @@ public static class Host
 	static void BuildTitle(string address, ushort port)
 	{
 		Build("Title", new[] { typeof(GameMain), typeof(Gamelib.Facebook), typeof(AdsMediation), typeof(Gamelib.FacebookAudienceNetwork),
-			typeof(Gamelib.UnityAds), typeof(Gamelib.AdMob), typeof(WWWImage) }, typeof(SPManager), typeof(SoundManager), typeof(InAppPurchaser));
+			typeof(Gamelib.UnityAds), typeof(Gamelib.AdMob), typeof(WWWImage) }, typeof(SPManager), typeof(SoundManager), typeof(InAppPurchaser), typeof(DisplayNotice));
 		// The lobby's robot slots show robots 10 to 15.
 		SceneMain lobby = (SceneMain)s_Scene[typeof(SceneMain)];
 		for (int i = 0; i < Robots; i++) lobby.m_UIRobotSlot[i].m_RobotId = 10 + i;
+		// The slots that the notices and the match's ranking list create.
+		((GameMain)s_Scene[typeof(GameMain)]).m_DisplayNotice.m_SlotPrefab = Prefab(typeof(NoticeSlot), typeof(FadeCanvas));
+		SceneIngame ingame = (SceneIngame)s_Scene[typeof(SceneIngame)];
+		ingame.m_RankingSlotPrefab = Prefab(typeof(UIRankingSlot));
+		ingame.m_MyRankingSlotPrefab = Prefab(typeof(UIMyRankingSlot));
 		GameMain game = (GameMain)s_Scene[typeof(GameMain)];
 		if (address != null) game.m_Address = address;
 		if (port != 0) game.m_Port = port;
+		// The sound clips the game plays by name: blank sources under SoundManager.
+		SoundManager sound = (SoundManager)s_Scene[typeof(SoundManager)];
+		foreach (string clip in s_Sounds) new GameObject(clip, typeof(AudioSource)).transform.SetParent(sound.transform, false);
+		Activate();
 	}
 
 	// The Gameplay scene: the match's managers, and the robots' prefabs that the lobby shows too.
 	static void BuildGameplay()
 	{
 		Build("Gameplay", new[] { typeof(GamePlay) }, typeof(PlayManager), typeof(SinglePlay), typeof(EffectManager), typeof(CameraEffect));
-		((PlayManager)s_Scene[typeof(PlayManager)]).m_NewPlayerPrefab = Enumerable.Range(0, Robots)
-			.Select(i => Prefab(typeof(Player), typeof(Target), typeof(Animator), typeof(DistanceFade), typeof(Blink), typeof(AIControl), typeof(Rigidbody), typeof(UnityEngine.AI.NavMeshAgent))).ToArray();
+		PlayManager play = (PlayManager)s_Scene[typeof(PlayManager)];
+		play.m_NewPlayerPrefab = Enumerable.Range(0, Robots).Select(i => Robot()).ToArray();
+		play.m_JacoPrefab = Prefab(typeof(Jaco), typeof(Target), typeof(Animator), typeof(DistanceFade), typeof(UnityEngine.AI.NavMeshAgent));
+		play.m_ExplosionItemPrefab = Prefab(typeof(ExplosionItem), typeof(Target), typeof(DistanceFade));
+		play.m_PrefabSpawnItem = Enumerable.Range(0, 12).Select(i => Prefab(typeof(SpawnItem), typeof(Animation))).ToArray();
+		// The bullets by weapon type, as PlayManager creates them.
+		play.m_BulletPrefab = new[] { typeof(Vulcan), typeof(Missile), typeof(Flame), typeof(Cannon), typeof(Shotgun), typeof(Missile), typeof(MegabotLaser), typeof(Vulcan) }
+			.Select(t => Prefab(t, typeof(MeshRenderer))).ToArray();
+		play.m_DroneBulletPrefab = new[] { Prefab(typeof(Vulcan), typeof(MeshRenderer)), Prefab(typeof(Cannon)) };
+		play.m_MegabotBulletPrefab = Prefab(typeof(MegabotLaser));
+		play.m_DecalPrefab = Enumerable.Range(0, 4).Select(i => Prefab(typeof(Decal))).ToArray();
+		play.m_DamagePrefab = Prefab(typeof(DisplayDamage));
+		play.m_RecoveryPrefab = Prefab(typeof(DisplayRecovery));
+		((GamePlay)s_Scene[typeof(GamePlay)]).m_InGameCamera.AddComponent<Camera>().tag = "MainCamera";
+		Activate();
+	}
+
+	// A robot's prefab: the components Player takes from its own object, and a shadow that is drawn.
+	static GameObject Robot()
+	{
+		GameObject robot = Prefab(typeof(Player), typeof(Target), typeof(Animator), typeof(DistanceFade), typeof(Blink), typeof(AIControl), typeof(Rigidbody), typeof(UnityEngine.AI.NavMeshAgent));
+		robot.GetComponent<Player>().m_ShadowProjection.AddComponent<MeshRenderer>();
+		return robot;
 	}
 
 	// A prefab: an asset with these components, waiting to be instantiated.
@@ -62,11 +102,9 @@ public static class Host
 	{
 		GameObject prefab = new GameObject(types[0].Name);
 		Loop.MakeAsset(prefab);
-		foreach (Type t in types)
-		{
-			Component c = prefab.AddComponent(t);
-			if (t.Assembly == typeof(GameMain).Assembly) Fill(c);
-		}
+		s_Assets.Add(prefab);
+		foreach (Type t in types) prefab.AddComponent(t);
+		foreach (Type t in types) if (t.Assembly == typeof(GameMain).Assembly) Fill(prefab.GetComponent(t));
 		return prefab;
 	}
 
@@ -84,8 +122,10 @@ public static class Host
 				.Where(t => t.IsSubclassOf(typeof(SPController)) && !t.IsAbstract)
 				.Select(t => (SPController)Create(t)).ToArray();
 		foreach (Component c in s_Scene.Values.ToArray()) if (c.transform.root == s_Root) Fill(c);
-		foreach (GameObject go in s_Inactive) go.SetActive(true);
 	}
+
+	// Wakes the scene's objects once its values are in place, as a loaded scene does.
+	static void Activate() { foreach (GameObject go in s_Inactive) go.SetActive(true); }
 
 	// A scene object of a game type: one per type, as the scene holds it; screens start hidden.
 	static Component Create(Type type)
@@ -149,6 +189,10 @@ public static class Host
 			return typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
 		if (type.IsAbstract) return null;
 		if (type.Assembly == typeof(GameObject).Assembly) return Child(name, owner).AddComponent(type);
+		// A reference to a component of the owner's own object, as a prefab's Target names its Player.
+		if (owner.GetComponent(type) is Component own) return own;
+		// A prefab can't refer to the scene's objects, and names none of the game's scripts but its own.
+		if (s_Assets.Contains(owner.transform.root.gameObject)) return null;
 		if (s_Scene.TryGetValue(type, out Component c) && c) return c;
 		if (s_Prefabs.TryGetValue(type, out c) && c) return c;
 		// Not one of the scene's objects: a prefab.

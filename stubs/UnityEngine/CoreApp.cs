@@ -201,7 +201,7 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
-		public static bool isQuitting { get; private set; }
+		public static bool isQuitting { get; internal set; }
 		public static string lastOpenedURL { get; private set; }
 
 		public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL: " + url); }
@@ -276,6 +276,13 @@ namespace UnityEngine
 			if (s_Mouse[button] == down) return;
 			s_Mouse[button] = down;
 			if (down) s_MouseDownFrame[button] = Time.frameCount + 1; else s_MouseUpFrame[button] = Time.frameCount + 1;
+		}
+		// Lets go of every key and button: a new world starts with none pressed.
+		internal static void Release()
+		{
+			s_Down.Clear();
+			s_DownFrame = -1;
+			for (int i = 0; i < s_Mouse.Length; i++) { s_Mouse[i] = false; s_MouseDownFrame[i] = s_MouseUpFrame[i] = -1; }
 		}
 		public static bool GetKeyDown(KeyCode key) { return s_DownFrame == Time.frameCount && s_Down.Contains(key); }
 		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }

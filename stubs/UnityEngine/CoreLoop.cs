@@ -313,6 +313,8 @@ namespace UnityEngine
 			s_Destroys.Clear();
 			s_Scenes.Clear();
 			s_PendingLoads.Clear();
+			Input.Release();
+			Application.isQuitting = false;
 			Time.time = Time.unscaledTime = 0f;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;

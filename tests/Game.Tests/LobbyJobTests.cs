@@ -10,20 +10,6 @@ public class LobbyJobTests
 	// A screen is shown once SPManager has run its opening and enabled it.
 	static bool Shown<T>() where T : SPController { return World.Screen<T>().gameObject.activeSelf; }
 
-	// Scene values host/'s blank placeholders lack: the question and confirm popups' (empty) type lists, the
-	// notice slot prefab and the robots' Target, as the scenes hold them.
-	static void Scene()
-	{
-		World.Screen<PopupQuestion>().m_PopupTypeData = World.Screen<PopupConfirm>().m_PopupTypeData = new PopupTypeData[0];
-		GameObject slot = new GameObject("NoticeSlot");
-		NoticeSlot notice = slot.AddComponent<NoticeSlot>();
-		notice.m_Root = new[] { new GameObject(), new GameObject(), new GameObject() };
-		notice.m_TextMessage = notice.m_Root.Select(r => r.AddComponent<UnityEngine.UI.Text>()).ToArray();
-		notice.m_FadeCanvas = slot.AddComponent<FadeCanvas>();
-		GameMain.Instance.m_DisplayNotice.m_SlotPrefab = slot;
-		foreach (GameObject robot in PlayManager.Instance.m_NewPlayerPrefab) robot.AddComponent<Target>();
-	}
-
 	[Fact]
 	public void GuestAccountIsCreatedAndLogsInToTheLobby()
 	{
@@ -62,7 +48,6 @@ public class LobbyJobTests
 		{
 			using (World w = World.Lobby())
 			{
-				Scene();
 				string first = LocalPrefs.GetString("authid", string.Empty);
 				w.RunUntil(() => w.Server.Accounts.Single().GooglePlayId != null);
 				World.Screen<SceneMain>().ClickOption();
@@ -99,7 +84,6 @@ public class LobbyJobTests
 	{
 		using (World w = World.Lobby())
 		{
-			Scene();
 			string first = LocalPrefs.GetString("authid", string.Empty);
 			World.Screen<SceneMain>().ClickOption();
 			w.RunUntil(Shown<PopupOption>);
@@ -163,7 +147,6 @@ public class LobbyJobTests
 	{
 		using (World w = World.Lobby())
 		{
-			Scene();
 			World.Screen<SceneMain>().ClickOption();
 			w.RunUntil(Shown<PopupOption>);
 			PopupOption option = World.Screen<PopupOption>();
@@ -185,7 +168,6 @@ public class LobbyJobTests
 	{
 		using (World w = World.Lobby())
 		{
-			Scene();
 			World.Screen<SceneMain>().ClickOption();
 			w.RunUntil(Shown<PopupOption>);
 			World.Screen<PopupOption>().ClickHelp();
@@ -203,7 +185,6 @@ public class LobbyJobTests
 	{
 		using (World w = World.Lobby())
 		{
-			Scene();
 			World.Screen<SceneMain>().ClickOption();
 			w.RunUntil(Shown<PopupOption>);
 			PopupOption option = World.Screen<PopupOption>();
@@ -242,7 +223,6 @@ public class LobbyJobTests
 	{
 		using (World w = World.Lobby())
 		{
-			Scene();
 			World.Screen<SceneMain>().m_UIRobotSlot[4].ClickLock();
 			w.RunUntil(Shown<PopupUnlock>);
 			World.Screen<PopupUnlock>().ClickConfirm();
@@ -258,7 +238,6 @@ public class LobbyJobTests
 	{
 		using (World w = World.Lobby())
 		{
-			Scene();
 			World.Screen<SceneMain>().m_UIRobotSlot[5].ClickLock();
 			w.RunUntil(Shown<PopupUnlock>);
 			World.Screen<PopupUnlock>().ClickConfirm();

@@ -32,7 +32,9 @@ public sealed class World : IDisposable
 	public void RunUntil(Func<bool> done, float seconds = 10f)
 	{
 		Host.Run(seconds, done);
-		if (!done()) throw new TimeoutException("the game did not get there in " + seconds + " s");
+		if (!done()) throw new TimeoutException("the game did not get there in " + seconds + " s; open: "
+			+ string.Join(", ", SPManager.Instance ? SPManager.Instance.Scenes.Where(s => SPManager.Instance.IsActive(s.SceneName)).Select(s => s.SceneName) : new string[0])
+			+ "; lobby: " + GameManager.Instance.IsLobby());
 	}
 
 	public void Run(float seconds) { Host.Run(seconds); }
