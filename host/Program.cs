@@ -54,6 +54,10 @@ public static class Host
 		// The lobby's robot slots show robots 10 to 15.
 		SceneMain lobby = (SceneMain)s_Scene[typeof(SceneMain)];
 		for (int i = 0; i < Robots; i++) lobby.m_UIRobotSlot[i].m_RobotId = 10 + i;
+		// The roulette's wheels have eight sectors each.
+		SceneRoulette wheel = (SceneRoulette)s_Scene[typeof(SceneRoulette)];
+		wheel.m_Select = Enumerable.Range(0, 8).Select(i => Child("m_Select" + i, wheel)).ToArray();
+		wheel.m_InappSelect = Enumerable.Range(0, 8).Select(i => Child("m_InappSelect" + i, wheel)).ToArray();
 		// The slots that the notices and the match's ranking list create.
 		((GameMain)s_Scene[typeof(GameMain)]).m_DisplayNotice.m_SlotPrefab = Prefab(typeof(NoticeSlot), typeof(FadeCanvas));
 		SceneIngame ingame = (SceneIngame)s_Scene[typeof(SceneIngame)];

@@ -307,7 +307,9 @@ namespace UnityEngine
 		// Clears the whole world (every object, the time, the scenes): tests start from here.
 		public static void Reset()
 		{
-			foreach (GameObject go in GameObject.s_All.ToArray()) if (go.transform.parent == null) go.DestroyNow();
+			// A script's OnDisable or OnDestroy may create an object (a lazy singleton): those go too.
+			for (int pass = 0; pass < 10 && GameObject.s_All.Count > 0; pass++)
+				foreach (GameObject go in GameObject.s_All.ToArray()) if (go.transform.parent == null) go.DestroyNow();
 			GameObject.s_All.Clear();
 			s_Behaviours.Clear();
 			s_Destroys.Clear();

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 14, 15, 16, 18, 19, 20, 21 and 24 of JOBS.md: helper bot, record, shop, ads, ranking, flag, screenshot.
+// Jobs 14 to 21 and 24 of JOBS.md: helper bot, record, shop, roulette, ads, ranking, flag, screenshot.
 [Collection("world")]
 public class ShopJobTests
 {
@@ -45,6 +45,20 @@ public class ShopJobTests
 			Assert.Equal("2", main.m_TextDeath.text);
 			Assert.Equal("3.5", main.m_TextAverageKill.text);
 			Assert.Equal("5", main.m_TextBestMedal.text);
+		}
+	}
+
+	[Fact]
+	public void RouletteSpinsToTheServersSlotAndCreditsItsReward()
+	{
+		using (World w = World.Lobby())
+		{
+			World.Screen<SceneMain>().ClickRoulette();
+			w.RunUntil(() => SPManager.Instance.IsActive("SceneRoulette"));
+			World.Screen<SceneRoulette>().ClickStart();
+			w.RunUntil(() => Point() > w.Server.StartGold, 10f);
+			Assert.Equal(1, w.Received("roulette_request"));
+			Assert.Equal(w.Server.Accounts.Single().Gold, Point());
 		}
 	}
 
