@@ -88,6 +88,11 @@ public static class Host
 		play.m_MegabotBulletPrefab = Prefab(typeof(MegabotLaser));
 		play.m_DecalPrefab = Enumerable.Range(0, 4).Select(i => Prefab(typeof(Decal))).ToArray();
 		play.m_DamagePrefab = Prefab(typeof(DisplayDamage));
+		// The damage display draws its numbers with sprite numbers of its own.
+		DisplayDamage damage = play.m_DamagePrefab.GetComponent<DisplayDamage>();
+		damage.m_Normal = Child("m_Normal", damage).AddComponent<SpriteNumber>();
+		damage.m_Critical = Child("m_Critical", damage).AddComponent<SpriteNumber>();
+		damage.m_Megabot = Child("m_Megabot", damage).AddComponent<SpriteNumber>();
 		play.m_RecoveryPrefab = Prefab(typeof(DisplayRecovery));
 		((GamePlay)s_Scene[typeof(GamePlay)]).m_InGameCamera.AddComponent<Camera>().tag = "MainCamera";
 		Activate();

@@ -1434,6 +1434,9 @@ public class SinglePlay : MonoBehaviour {
 			case _SKILLFUNC.ATTACKUP:
 				p.SingleBuffAttackUp += (int)skill.skillvalue;
 				break;
+			case _SKILLFUNC.ARMOR:
+				p.SingleBuffArmor += (int)skill.skillvalue;
+				break;
 			case _SKILLFUNC.DRONEATTACK:
 				Drone[] drones = PlayManager.Instance.FindDroneList(p.Id);
 				for (int i = 0; i < drones.Length; i++) {
