@@ -11,12 +11,8 @@ public class MatchJobTests
 	[Fact]
 	public void ConnectFailSinglePlayStartsAMatchAgainstBots()
 	{
-		using (World w = new World())
+		using (World w = World.SinglePlay())
 		{
-			Host.Start("127.0.0.1", 1);
-			w.RunUntil(() => SPManager.Instance != null && SPManager.Instance.IsActive("PopupConnectFail"), 30f);
-			World.Screen<PopupConnectFail>().ClickSinglePlay();
-			w.RunUntil(() => GameManager.Instance.IsSingleplay(), 20f);
 			Assert.True(SPManager.Instance.IsActive("SceneIngame"));
 			Assert.False(PlayManager.Instance.FindPlayer().Puppet);
 			w.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Player>().Count(p => p.Puppet && p.Id != 1) > 0, 5f);
@@ -59,12 +55,8 @@ public class MatchJobTests
 	[Fact]
 	public void TouchedPartsUpgradeTheRobotInSinglePlay()
 	{
-		using (World w = new World())
+		using (World w = World.SinglePlay())
 		{
-			Host.Start("127.0.0.1", 1);
-			w.RunUntil(() => SPManager.Instance != null && SPManager.Instance.IsActive("PopupConnectFail"), 30f);
-			World.Screen<PopupConnectFail>().ClickSinglePlay();
-			w.RunUntil(() => GameManager.Instance.IsSingleplay(), 20f);
 			Player me = PlayManager.Instance.FindPlayer();
 			GameManager.Instance.SendTouchSpawnitem(me.Id, 0, 3, -1, 0);
 			Assert.Equal(3, me.SinglePartsAtk);

@@ -7,16 +7,6 @@ using Xunit;
 [Collection("world")]
 public class SinglePlayTests
 {
-	// Starts single play from PopupConnectFail (no server), as the job does, and returns the player.
-	static Player StartSingle(World w)
-	{
-		Host.Start("127.0.0.1", 1);
-		w.RunUntil(() => SPManager.Instance != null && SPManager.Instance.IsActive("PopupConnectFail"), 30f);
-		World.Screen<PopupConnectFail>().ClickSinglePlay();
-		w.RunUntil(() => GameManager.Instance.IsSingleplay(), 20f);
-		return PlayManager.Instance.FindPlayer();
-	}
-
 	// A bot that came in range, out of its power time, with every bot's AI stopped so nothing else hits.
 	static Player Bot(World w)
 	{
@@ -41,9 +31,9 @@ public class SinglePlayTests
 	[Fact]
 	public void ShotDamageFollowsAttackPartsDefencePartsShieldAndCritical()
 	{
-		using (World w = new World())
+		using (World w = World.SinglePlay())
 		{
-			Player me = StartSingle(w);
+			Player me = PlayManager.Instance.FindPlayer();
 			Player bot = Bot(w);
 			me.SingleCritical = 0;
 			Shoot(me, bot);
@@ -66,9 +56,9 @@ public class SinglePlayTests
 	[Fact]
 	public void AKillCountsAndDropsPartsAndCoinsByTheDeadRobotsUpgrades()
 	{
-		using (World w = new World())
+		using (World w = World.SinglePlay())
 		{
-			Player me = StartSingle(w);
+			Player me = PlayManager.Instance.FindPlayer();
 			Player bot = Bot(w);
 			me.SingleCritical = 0;
 			bot.SinglePartsAtk = 25;
@@ -88,9 +78,9 @@ public class SinglePlayTests
 	[Fact]
 	public void PartsStopAtTheirMaximumAndUpgradesGiveSkillsWithinTheirLimits()
 	{
-		using (World w = new World())
+		using (World w = World.SinglePlay())
 		{
-			Player me = StartSingle(w);
+			Player me = PlayManager.Instance.FindPlayer();
 			float critical = me.SingleCritical;
 			GameManager.Instance.SendTouchSpawnitem(me.Id, 0, 3, -1, 0);
 			GameManager.Instance.SendTouchSpawnitem(me.Id, 0, 2, -1, 0);
@@ -146,9 +136,9 @@ public class SinglePlayTests
 	[Fact]
 	public void ABotAttacksATargetInRangeAndDropsOneInStealth()
 	{
-		using (World w = new World())
+		using (World w = World.SinglePlay())
 		{
-			Player me = StartSingle(w);
+			Player me = PlayManager.Instance.FindPlayer();
 			Player bot = Bot(w);
 			AIControl ai = bot.GetComponent<AIControl>();
 			PlayManager.Instance.SetBotEnable(bot.Id, true);

@@ -28,6 +28,18 @@ public sealed class World : IDisposable
 		return w;
 	}
 
+	// Starts the game with no server (port 1 answers nothing): the start ends in PopupConnectFail, whose single play
+	// button starts a match against the bots, as job 23 does.
+	public static World SinglePlay()
+	{
+		World w = new World();
+		Host.Start("127.0.0.1", 1);
+		w.RunUntil(() => SPManager.Instance != null && SPManager.Instance.IsActive("PopupConnectFail"), 30f);
+		Screen<PopupConnectFail>().ClickSinglePlay();
+		w.RunUntil(() => GameManager.Instance.IsSingleplay(), 20f);
+		return w;
+	}
+
 	// Runs frames in real time until done() holds; fails the test when it doesn't within seconds.
 	public void RunUntil(Func<bool> done, float seconds = 10f)
 	{
