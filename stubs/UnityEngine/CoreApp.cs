@@ -256,13 +256,11 @@ namespace UnityEngine
 		public int tapCount { get; set; }
 	}
 
-	// No device here: keys, buttons and touches are those a test or the host presses for the next frame.
+	// No device here: no button or touch is down; a key is down only when a test presses it for the next frame.
 	public static class Input
 	{
 		static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
 		static int s_DownFrame = -1;
-		static readonly bool[] s_Mouse = new bool[3];
-		static readonly int[] s_MouseDownFrame = { -1, -1, -1 }, s_MouseUpFrame = { -1, -1, -1 };
 
 		// Presses a key for the next frame: GetKeyDown answers true during it.
 		public static void PressKey(KeyCode key)
@@ -271,25 +269,18 @@ namespace UnityEngine
 			s_DownFrame = Time.frameCount + 1;
 			s_Down.Add(key);
 		}
-		public static void SetMouseButton(int button, bool down)
-		{
-			if (s_Mouse[button] == down) return;
-			s_Mouse[button] = down;
-			if (down) s_MouseDownFrame[button] = Time.frameCount + 1; else s_MouseUpFrame[button] = Time.frameCount + 1;
-		}
-		// Lets go of every key and button: a new world starts with none pressed.
+		// Lets go of every key: a new world starts with none pressed.
 		internal static void Release()
 		{
 			s_Down.Clear();
 			s_DownFrame = -1;
-			for (int i = 0; i < s_Mouse.Length; i++) { s_Mouse[i] = false; s_MouseDownFrame[i] = s_MouseUpFrame[i] = -1; }
 		}
 		public static bool GetKeyDown(KeyCode key) { return s_DownFrame == Time.frameCount && s_Down.Contains(key); }
 		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
 		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButton(int button) { return s_Mouse[button]; }
-		public static bool GetMouseButtonDown(int button) { return s_MouseDownFrame[button] == Time.frameCount; }
-		public static bool GetMouseButtonUp(int button) { return s_MouseUpFrame[button] == Time.frameCount; }
+		public static bool GetMouseButton(int button) { return false; }
+		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetMouseButtonUp(int button) { return false; }
 		public static Vector3 mousePosition { get; set; }
 		public static Touch[] touches { get; set; } = new Touch[0];
 		public static int touchCount { get { return touches.Length; } }

@@ -123,8 +123,6 @@ namespace UnityEngine
 
 		internal void Stop() { m_Done = true; m_Owner.m_Coroutines.Remove(this); }
 
-		internal bool WaitsForEndOfFrame { get { return m_Wait is WaitForEndOfFrame; } }
-
 		internal bool Ready(bool endOfFrame)
 		{
 			if (m_Done) return false;
@@ -183,7 +181,7 @@ namespace UnityEngine
 		public static int captureFramerate { get; set; }
 	}
 
-	// The player loop. Call Frame() once per frame (host/ and tests do), or Run() for a stretch of frames.
+	// The player loop. Call Frame() once per frame (host/ and the tests do).
 	public static class Loop
 	{
 		public const float DefaultDelta = 1f / 30f;
@@ -259,13 +257,6 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in all) if (mb.m_Started && Live(mb)) Call(mb, "LateUpdate");
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray()) RunCoroutines(mb, true);
 			RunDestroys();
-		}
-
-		// Runs frames until seconds of game time have gone by, or until done() holds.
-		public static void Run(float seconds, Func<bool> done = null, float dt = DefaultDelta)
-		{
-			float end = Time.time + seconds;
-			while (Time.time < end && (done == null || !done())) Frame(dt);
 		}
 
 		static void RunInvokes(MonoBehaviour mb)
