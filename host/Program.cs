@@ -30,7 +30,6 @@ public static class Host
 	};
 	static Dictionary<Type, Component> s_Scene = new Dictionary<Type, Component>();
 	static readonly HashSet<GameObject> s_Assets = new HashSet<GameObject>();
-	static readonly Dictionary<Type, Component> s_Prefabs = new Dictionary<Type, Component>();
 	static List<GameObject> s_Inactive = new List<GameObject>();
 	static Transform s_Root;
 
@@ -38,7 +37,6 @@ public static class Host
 	public static void Start(string address = null, ushort port = 0)
 	{
 		s_Scene.Clear();
-		s_Prefabs.Clear();
 		s_Assets.Clear();
 		Loop.RegisterScene("Title", () => BuildTitle(address, port));
 		Loop.RegisterScene("Gameplay", BuildGameplay);
@@ -50,7 +48,7 @@ public static class Host
 	static void BuildTitle(string address, ushort port)
 	{
 		Build("Title", new[] { typeof(GameMain), typeof(Gamelib.Facebook), typeof(AdsMediation), typeof(Gamelib.FacebookAudienceNetwork),
-			typeof(Gamelib.UnityAds), typeof(Gamelib.AdMob), typeof(WWWImage) }, typeof(SPManager), typeof(SoundManager), typeof(InAppPurchaser), typeof(DisplayNotice));
+			typeof(Gamelib.UnityAds), typeof(Gamelib.AdMob), typeof(WWWImage) }, typeof(SPManager), typeof(SoundManager), typeof(InAppPurchaser), typeof(DisplayNotice), typeof(UnityEngine.EventSystems.EventSystem));
 		// The lobby's robot slots show robots 10 to 15.
 		SceneMain lobby = (SceneMain)s_Scene[typeof(SceneMain)];
 		for (int i = 0; i < Robots; i++) lobby.m_UIRobotSlot[i].m_RobotId = 10 + i;
@@ -63,7 +61,28 @@ public static class Host
 		SceneIngame ingame = (SceneIngame)s_Scene[typeof(SceneIngame)];
 		ingame.m_RankingSlotPrefab = Prefab(typeof(UIRankingSlot));
 		ingame.m_MyRankingSlotPrefab = Prefab(typeof(UIMyRankingSlot));
+		// The upgrade lists' slots stand for the skill table's attack and defence skills.
+		ingame.m_AtkUpgradeList = UpgradeSlots(ingame, _PARTTYPE.ATK);
+		ingame.m_DefUpgradeList = UpgradeSlots(ingame, _PARTTYPE.DEF);
 		GameMain game = (GameMain)s_Scene[typeof(GameMain)];
+		// The minimap is drawn on the match's screen.
+		game.m_Minimap.transform.SetParent(ingame.transform, false);
+		// The match's buttons as its screen lays them out, 120 pixels square, seen by a UI camera whose units are the screen's pixels.
+		Camera ui = Child("m_UICamera", ingame).AddComponent<Camera>();
+		ui.orthographic = true;
+		ui.orthographicSize = Screen.height / 2f;
+		ui.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10f);
+		var buttons = new[] { (ButtonType.Skill, 1180, 100), (ButtonType.Exit, 60, 660), (ButtonType.Minimap, 1180, 620), (ButtonType.Ranking, 60, 480), (ButtonType.Upgrade, 60, 360) };
+		game.m_Buttons = buttons.Select(b =>
+		{
+			MouseOverCheck button = Child("m_Button" + b.Item1, ingame).AddComponent<MouseOverCheck>();
+			button.m_Type = b.Item1;
+			button.m_Camera = ui;
+			button.transform.position = new Vector3(b.Item2, b.Item3, 0f);
+			((RectTransform)button.transform).sizeDelta = new Vector2(120f, 120f);
+			Fill(button);
+			return button;
+		}).ToArray();
 		if (address != null) game.m_Address = address;
 		if (port != 0) game.m_Port = port;
 		// The sound clips the game plays by name: blank sources under SoundManager.
@@ -88,14 +107,29 @@ public static class Host
 		play.m_MegabotBulletPrefab = Prefab(typeof(MegabotLaser));
 		play.m_DecalPrefab = Enumerable.Range(0, 4).Select(i => Prefab(typeof(Decal))).ToArray();
 		play.m_DamagePrefab = Prefab(typeof(DisplayDamage));
-		// The damage display draws its numbers with sprite numbers of its own.
-		DisplayDamage damage = play.m_DamagePrefab.GetComponent<DisplayDamage>();
-		damage.m_Normal = Child("m_Normal", damage).AddComponent<SpriteNumber>();
-		damage.m_Critical = Child("m_Critical", damage).AddComponent<SpriteNumber>();
-		damage.m_Megabot = Child("m_Megabot", damage).AddComponent<SpriteNumber>();
 		play.m_RecoveryPrefab = Prefab(typeof(DisplayRecovery));
 		((GamePlay)s_Scene[typeof(GamePlay)]).m_InGameCamera.AddComponent<Camera>().tag = "MainCamera";
+		// The map's floor, in place of its art: a blank collider on layer Level over the whole map, which spans -mapsize to mapsize.
+		float size = TableManager.Instance.GetConst("mapsize").value * 2f;
+		GameObject floor = new GameObject("Level") { layer = LayerMask.NameToLayer("Level") };
+		floor.transform.SetParent(s_Root, false);
+		BoxCollider ground = floor.AddComponent<BoxCollider>();
+		ground.center = new Vector3(0f, -0.5f, 0f);
+		ground.size = new Vector3(size, 1f, size);
 		Activate();
+	}
+
+	static UIUpgradeSlot[] UpgradeSlots(SceneIngame ingame, _PARTTYPE type)
+	{
+		return TableManager.Instance.m_Skill.Values.Where(skill => skill._parttype == type).Select(skill =>
+		{
+			UIUpgradeSlot slot = Child("m_UpgradeSlot" + skill.skillid, ingame).AddComponent<UIUpgradeSlot>();
+			slot.m_SkillId = skill.skillid;
+			Fill(slot);
+			// Shown while its upgrade plays.
+			slot.m_Effect.SetActive(false);
+			return slot;
+		}).ToArray();
 	}
 
 	// A robot's prefab: the components Player takes from its own object, and a shadow that is drawn.
@@ -200,13 +234,26 @@ public static class Host
 		if (type.Assembly == typeof(GameObject).Assembly) return Child(name, owner).AddComponent(type);
 		// A reference to a component of the owner's own object, as a prefab's Target names its Player.
 		if (owner.GetComponent(type) is Component own) return own;
+		// A sprite number is a part of the display that shows it.
+		if (type == typeof(SpriteNumber)) return Digits(Child(name, owner).AddComponent<SpriteNumber>());
 		// A prefab can't refer to the scene's objects, and names none of the game's scripts but its own.
 		if (s_Assets.Contains(owner.transform.root.gameObject)) return null;
 		if (s_Scene.TryGetValue(type, out Component c) && c) return c;
-		if (s_Prefabs.TryGetValue(type, out c) && c) return c;
-		// Not one of the scene's objects: a prefab.
-		s_Prefabs[type] = c = Prefab(type).GetComponent(type);
+		// The robots join with the match: a scene names none of them.
+		if (type == typeof(Player)) return null;
+		// A component that a scene object names is an object of that scene, as the scene holds it.
+		c = Create(type);
+		Fill(c);
 		return c;
+	}
+
+	// A sprite number's digit images, eight for the longest text it shows ("mm:ss:ms"), and the sprites of 0 to 9 and the colon.
+	static SpriteNumber Digits(SpriteNumber number)
+	{
+		number.m_Digit = Enumerable.Range(0, 8).Select(i => Child("m_Digit" + i, number).AddComponent<UnityEngine.UI.Image>()).ToArray();
+		number.m_Number = Enumerable.Range(0, 10).Select(i => new Sprite()).ToArray();
+		number.m_Colon = new Sprite();
+		return number;
 	}
 
 	static GameObject Child(string name, Component owner)

@@ -7,26 +7,43 @@ using Xunit;
 public class MatchJobTests
 {
 	// Job 23: without a server the start ends in PopupConnectFail, whose single play starts a match against the bots
-	// that come in range; leaving it ends the match and, offline, reconnects, failing back to PopupConnectFail.
+	// that come in range. A finger held on the left half walks the robot over the map's floor, one dragged on the right
+	// half turns it to face a bot and taps there fire at it; leaving ends the match and, offline, reconnects, failing
+	// back to PopupConnectFail.
 	[Fact]
 	public void ConnectFailSinglePlayStartsAMatchAgainstBots()
 	{
 		using (World w = World.SinglePlay())
 		{
 			Assert.True(SPManager.Instance.IsActive("SceneIngame"));
-			Assert.False(PlayManager.Instance.FindPlayer().Puppet);
-			w.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Player>().Count(p => p.Puppet && p.Id != 1) > 0, 5f);
+			Player me = PlayManager.Instance.FindPlayer();
+			Assert.False(me.Puppet);
+			Player bot = SinglePlayTests.Bot(w);
+			bot.Walk(0f, 0f);
+			Vector3 start = me.transform.position, to = start + new Vector3(0f, 0f, 6f);
+			w.WalkTo(me, () => to);
+			Assert.True((me.transform.position - start).magnitude > 4f);
+			Assert.Equal(0f, me.transform.position.y, 2);
+			bot.transform.position = me.transform.position + new Vector3(6f, 0f, 0f);
+			w.AimAt(me, bot.transform.position);
+			int hp = bot.Hp;
+			for (int i = 0; i < 30 && bot.SingleAttackerId != me.Id; i++) w.Tap(new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2));
+			Assert.Equal(me.Id, bot.SingleAttackerId);
+			Assert.True(bot.Hp < hp);
 			World.Screen<SceneIngame>().OpenLeaveGame();
 			w.RunUntil(() => World.Screen<PopupLeaveGame>().isActiveAndEnabled);
 			World.Screen<PopupLeaveGame>().ClickConfirm();
 			w.RunUntil(() => SPManager.Instance.IsActive("PopupConnectFail"), 15f);
 			Assert.False(GameManager.Instance.IsSingleplay());
 			Assert.False(SPManager.Instance.IsActive("SceneIngame"));
+			Assert.Empty(w.Exceptions);
 		}
 	}
 
 	// Job 22: the lobby's start button enters a match through the server (matching, room, actors, load) and the
-	// game plays it; leaving sends leave_request and goes back to the lobby.
+	// game plays it: the left half's stick walks the robot, whose moves go out in updatestate, and a tap on the right
+	// half fires a shoottest once its power time is over; a tap on the exit button asks to leave, which sends
+	// leave_request and goes back to the lobby.
 	[Fact]
 	public void StartButtonEntersAMultiplayerMatchAndLeavesToTheLobby()
 	{
@@ -42,25 +59,45 @@ public class MatchJobTests
 			Assert.Contains(w.Server.Sent, m => m.Id == "load_complete");
 			Assert.False(GameManager.Instance.IsSingleplay());
 			Assert.True(SPManager.Instance.IsActive("SceneIngame"));
-			Assert.False(PlayManager.Instance.FindPlayer().Puppet);
-			World.Screen<SceneIngame>().OpenLeaveGame();
+			Player me = PlayManager.Instance.FindPlayer();
+			Assert.False(me.Puppet);
+			Vector3 to = me.transform.position + new Vector3(6f, 0f, 6f);
+			w.WalkTo(me, () => to);
+			w.RunUntil(() => (new Vector3(w.Last("updatestate").Stream.GetFloat("posx"), 0f, w.Last("updatestate").Stream.GetFloat("posz")) - to).magnitude < 2f, 5f);
+			w.RunUntil(() => !me.IsPowerTime(), 10f);
+			w.Tap(new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2));
+			w.RunUntil(() => w.Received("shoottest") == 1, 5f);
+			w.Tap(GameMain.Instance.m_Buttons.Single(b => b.Type == ButtonType.Exit).transform.position);
 			w.RunUntil(() => World.Screen<PopupLeaveGame>().isActiveAndEnabled);
 			World.Screen<PopupLeaveGame>().ClickConfirm();
 			w.RunUntil(() => GameManager.Instance.IsLobby() && SPManager.Instance.IsActive("Main"), 15f);
 			Assert.Equal(1, w.Received("leave_request"));
+			Assert.Empty(w.Exceptions);
 		}
 	}
 
-	// Job 13: in single play a touched part (id 3: three attack parts) goes to SinglePlay.DoParts and raises the robot's parts.
+	// Job 13: in single play, with the bots stopped, the robot walks over two pick-ups of three attack parts each, laid
+	// away from the bots; SinglePlay.DoParts raises its parts to 6, and the first attack upgrade (skill 7) plays on the
+	// match's upgrade list and joins the robot's upgrades.
 	[Fact]
 	public void TouchedPartsUpgradeTheRobotInSinglePlay()
 	{
 		using (World w = World.SinglePlay())
 		{
 			Player me = PlayManager.Instance.FindPlayer();
-			GameManager.Instance.SendTouchSpawnitem(me.Id, 0, 3, -1, 0);
-			Assert.Equal(3, me.SinglePartsAtk);
-			Assert.Equal(0, me.SinglePartsDef);
+			SinglePlayTests.Bot(w);
+			int[] ids = { PlayManager.Instance.GenSpawnItemID(), PlayManager.Instance.GenSpawnItemID() };
+			Vector3 at = new[] { Vector3.right, Vector3.left, Vector3.forward, Vector3.back }.Select(d => me.transform.position + d * 10f)
+				.OrderByDescending(p => SinglePlayTests.Bots().Min(b => (b.transform.position - p).magnitude)).First();
+			foreach (int id in ids) PlayManager.Instance.CreateSpawnItem(id, 3, at, 30, 0, 0, -1);
+			w.Run(1.6f);
+			Vector3[] spots = UnityEngine.Object.FindObjectsOfType<SpawnItem>().Where(s => ids.Contains(s.Id)).Select(s => s.transform.position).ToArray();
+			foreach (Vector3 spot in spots) w.WalkTo(me, () => spot);
+			w.RunUntil(() => me.SinglePartsAtk == 6, 3f);
+			UIUpgradeSlot slot = World.Screen<SceneIngame>().m_AtkUpgradeList.Single(s => s.m_SkillId == 7);
+			w.RunUntil(() => slot.m_Effect.activeSelf, 3f);
+			w.RunUntil(() => GameManager.Instance.m_MyAssetData.GetUpgradeInfo(7) != null, 3f);
+			Assert.Empty(w.Exceptions);
 		}
 	}
 }

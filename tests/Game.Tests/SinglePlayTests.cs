@@ -7,17 +7,23 @@ using Xunit;
 [Collection("world")]
 public class SinglePlayTests
 {
-	// A bot that came in range, out of its power time, with every bot's AI stopped so nothing else hits.
-	static Player Bot(World w)
+	// A bot that came in range, out of its power time, with every bot's AI stopped and standing so nothing else hits.
+	internal static Player Bot(World w)
 	{
 		w.RunUntil(() => Bots().Any(p => !p.IsPowerTime() && !p.IsDead()), 10f);
 		foreach (Player p in Bots()) PlayManager.Instance.SetBotEnable(p.Id, false);
+		// A bot stands once its stick has been let go for more than 0.125 s.
+		for (int i = 0; i < 5; i++)
+		{
+			foreach (Player p in Bots()) p.Walk(0f, 0f);
+			Loop.Frame();
+		}
 		Player bot = Bots().First(p => !p.IsPowerTime() && !p.IsDead());
 		bot.UpdateHpRecovery(200);
 		return bot;
 	}
 
-	static Player[] Bots() { return UnityEngine.Object.FindObjectsOfType<Player>().Where(p => p.Puppet).ToArray(); }
+	internal static Player[] Bots() { return UnityEngine.Object.FindObjectsOfType<Player>().Where(p => p.Puppet).ToArray(); }
 
 	static int Items(params int[] ids) { return UnityEngine.Object.FindObjectsOfType<SpawnItem>().Count(s => s.gameObject.activeInHierarchy && ids.Contains(s.SpawnItemdId)); }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -9,9 +10,12 @@ using UnityEngine;
 public sealed class World : IDisposable
 {
 	public GameServer.Server Server;
+	// The exceptions the game logged, as Unity's console shows them.
+	public readonly List<string> Exceptions = new List<string>();
 
 	public World()
 	{
+		Application.logMessageReceived += Record;
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
 		Loop.Reset();
 		PlayerPrefs.DeleteAll();
@@ -59,8 +63,57 @@ public sealed class World : IDisposable
 	// A screen of the lobby, open or not, as SPManager holds it.
 	public static T Screen<T>() where T : SPController { return SPManager.Instance.Scenes.OfType<T>().First(); }
 
+	void Record(string message, string stack, LogType type)
+	{
+		if (type == LogType.Exception) lock (Exceptions) Exceptions.Add(message + "\n" + stack);
+	}
+
+	// A finger's touch as Input.touches reports it, for one frame run in real time.
+	public void Touch(int finger, Vector2 at, TouchPhase phase)
+	{
+		Input.touches = new[] { new Touch { fingerId = finger, position = at, phase = phase } };
+		Host.Run(0.001f);
+		Input.touches = new Touch[0];
+	}
+
+	public void Tap(Vector2 at)
+	{
+		Touch(1, at, TouchPhase.Began);
+		Touch(1, at, TouchPhase.Ended);
+	}
+
+	// A finger held on the left half of the screen with the stick pushed toward the point, as the robot's camera sees
+	// it, until the robot stands within reach of it.
+	public void WalkTo(Player me, Func<Vector3> to, float reach = 1f, float seconds = 10f)
+	{
+		Vector2 stick = new Vector2(UnityEngine.Screen.width / 4, UnityEngine.Screen.height / 2), at = stick;
+		Touch(0, stick, TouchPhase.Began);
+		for (float end = Time.time + seconds; Flat(to() - me.transform.position).magnitude > reach && Time.time < end; )
+		{
+			Vector3 d = Quaternion.Euler(0f, -me.CameraDirection, 0f) * (to() - me.transform.position);
+			at = stick + Flat(d).normalized * UnityEngine.Screen.height * 0.16f;
+			Touch(0, at, TouchPhase.Moved);
+		}
+		Touch(0, at, TouchPhase.Ended);
+	}
+
+	// Turns the robot's camera toward the point: a finger dragged across the right half of the screen, where a
+	// quarter of the screen's height turns PlayerControl.m_Sensitive x 180 degrees.
+	public void AimAt(Player me, Vector3 at)
+	{
+		Vector2 d = Flat(at - me.transform.position), from = new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2);
+		float turn = Mathf.DeltaAngle(me.CameraDirection, Mathf.Atan2(d.x, d.y) * Mathf.Rad2Deg);
+		Vector2 drag = new Vector2(turn / (180f * PlayManager.Instance.m_PlayerControl.m_Sensitive) * UnityEngine.Screen.height * 0.25f, 0f);
+		Touch(1, from, TouchPhase.Began);
+		for (int i = 1; i <= 10; i++) Touch(1, from + drag * i / 10f, TouchPhase.Moved);
+		Touch(1, from + drag, TouchPhase.Ended);
+	}
+
+	static Vector2 Flat(Vector3 v) { return new Vector2(v.x, v.z); }
+
 	public void Dispose()
 	{
+		Application.logMessageReceived -= Record;
 		Server?.Stop();
 		Loop.Reset();
 	}
