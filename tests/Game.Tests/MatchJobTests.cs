@@ -76,6 +76,82 @@ public class MatchJobTests
 		}
 	}
 
+	// Job 22 between two players: with the server waiting for two, two games that press start meet in one match. A's
+	// robot walks to B's and its taps fire until B's falls, B's hp going down in both games; A is told of its kill and
+	// B gets its game_result in PopupResult. B's revive brings its robot back in both games, and leaving takes B to the
+	// lobby with the gold and the death in its record that the server counted.
+	[Fact]
+	public void TwoGamesMeetInOneMatch()
+	{
+		using (World w = World.Lobby())
+		using (OtherGame b = new OtherGame(w.Server.Port))
+		{
+			w.Server.MinimumPlayers = 2;
+			Both(w, b, () => b.Game.IsLobby() && w.Received("ready_to_play") == 2);
+			LocalPrefs.SetInt("playhelp", 1);
+			GameManager.Instance.SelectBot = Enumerable.Range(10, 6).First(id => GameManager.Instance.m_MyAssetData.GetRobotUnlock(id) == 1);
+			World.Screen<SceneMain>().ClickSelectMode((int)GameConstants.GAMEMODE.NORMAL);
+			World.Screen<SceneMain>().ClickStartButton();
+			int robot = Enumerable.Range(10, 6).First(id => b.Game.m_MyAssetData.GetRobotUnlock(id) == 1);
+			b.In(() =>
+			{
+				b.Call("LocalPrefs", "SetInt", "playhelp", 1);
+				b.Game.SelectBot = robot;
+				b.Screen("SceneMain").ClickSelectMode((int)GameConstants.GAMEMODE.NORMAL);
+				b.Screen("SceneMain").ClickStartButton();
+			});
+			Both(w, b, () => GameManager.Instance.IsGameplay() && b.Game.IsGameplay());
+			Player me = PlayManager.Instance.FindPlayer();
+			Player other = UnityEngine.Object.FindObjectsOfType<Player>().Single(p => p.Id > 0 && p != me);
+			dynamic mine = b.Call("PlayManager", "Instance").FindPlayer();
+			Assert.Equal(other.Id, (int)mine.Id);
+			w.RunUntil(() => !me.IsPowerTime() && !other.IsPowerTime(), 5f);
+			for (int i = 0; i < 100 && other.Hp == 200; i++) Shoot(w, me, other);
+			Both(w, b, () => mine.Hp == other.Hp);
+			for (int i = 0; i < 300 && other.Hp > 0; i++) Shoot(w, me, other);
+			w.RunUntil(() => GameManager.Instance.m_MyAssetData.GetInt(AssetType.server_killcount) == 1);
+			Both(w, b, () => b.IsActive("PopupResult"));
+			Assert.True((bool)mine.IsDead());
+			b.In(() => b.Screen("PopupResult").ClickRevive(false));
+			Both(w, b, () => b.IsActive("PopupQuestion"));
+			b.In(() => b.Screen("PopupQuestion").ClickConfirm());
+			Both(w, b, () => b.Game.IsGameplay() && b.IsActive("SceneIngame")
+				&& UnityEngine.Object.FindObjectsOfType<Player>().Any(p => p.Id > other.Id && !p.IsDead()));
+			b.In(() => b.Screen("SceneIngame").OpenLeaveGame());
+			Both(w, b, () => b.Screen("PopupLeaveGame").isActiveAndEnabled);
+			b.In(() => b.Screen("PopupLeaveGame").ClickConfirm());
+			Both(w, b, () => b.Game.IsLobby() && b.IsActive("Main"));
+			GameServer.Account account = w.Server.Accounts[1];
+			Assert.Equal(account.Gold, (int)b.Game.m_MyAssetData.GetInt(b.Enum("AssetType", (int)AssetType.point)));
+			Assert.Equal(1, account.Death[0, robot % 10]);
+			Assert.Equal(1, (int)b.Game.m_MyAssetData.GetRecord(0).deathcount[robot % 10]);
+			Assert.Empty(w.Exceptions);
+			Assert.Empty(b.Exceptions);
+		}
+	}
+
+	// Runs both games' frames in turn until done() holds.
+	static void Both(World w, OtherGame b, Func<bool> done, float seconds = 20f)
+	{
+		for (DateTime end = DateTime.Now.AddSeconds(seconds); !done(); b.Frame())
+		{
+			if (DateTime.Now > end) throw new TimeoutException("the games did not get there in " + seconds + " s");
+			w.Run(0.001f);
+		}
+	}
+
+	// A walks within reach of the other robot, turns to face it and taps the right half of the screen.
+	static void Shoot(World w, Player me, Player other)
+	{
+		Vector3 d = other.transform.position - me.transform.position;
+		if (d.magnitude > 8f || Mathf.Abs(Mathf.DeltaAngle(me.CameraDirection, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg)) > 5f)
+		{
+			w.WalkTo(me, () => other.transform.position, 6f, 30f);
+			w.AimAt(me, other.transform.position);
+		}
+		w.Tap(new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2));
+	}
+
 	// Job 13: in single play, with the bots stopped, the robot walks over two pick-ups of three attack parts each, laid
 	// away from the bots; SinglePlay.DoParts raises its parts to 6, and the first attack upgrade (skill 7) plays on the
 	// match's upgrade list and joins the robot's upgrades.

@@ -98,12 +98,14 @@ public sealed class World : IDisposable
 	}
 
 	// Turns the robot's camera toward the point: a finger dragged across the right half of the screen, where a
-	// quarter of the screen's height turns PlayerControl.m_Sensitive x 180 degrees.
+	// quarter of the screen's height turns PlayerControl.m_Sensitive x 180 degrees. A finger moves in whole pixels
+	// and is never dead on: it stops one pixel past the point (within 0.02 degrees of it, Target.Check's Acos is
+	// given a dot product just above 1 and finds no target).
 	public void AimAt(Player me, Vector3 at)
 	{
 		Vector2 d = Flat(at - me.transform.position), from = new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2);
 		float turn = Mathf.DeltaAngle(me.CameraDirection, Mathf.Atan2(d.x, d.y) * Mathf.Rad2Deg);
-		Vector2 drag = new Vector2(turn / (180f * PlayManager.Instance.m_PlayerControl.m_Sensitive) * UnityEngine.Screen.height * 0.25f, 0f);
+		Vector2 drag = new Vector2(Mathf.Round(turn / (180f * PlayManager.Instance.m_PlayerControl.m_Sensitive) * UnityEngine.Screen.height * 0.25f) + 1f, 0f);
 		Touch(1, from, TouchPhase.Began);
 		for (int i = 1; i <= 10; i++) Touch(1, from + drag * i / 10f, TouchPhase.Moved);
 		Touch(1, from + drag, TouchPhase.Ended);
