@@ -19,7 +19,6 @@ public class MatchJobTests
 			Player me = PlayManager.Instance.FindPlayer();
 			Assert.False(me.Puppet);
 			Player bot = SinglePlayTests.Bot(w);
-			bot.Walk(0f, 0f);
 			Vector3 start = me.transform.position, to = start + new Vector3(0f, 0f, 6f);
 			w.WalkTo(me, () => to);
 			Assert.True((me.transform.position - start).magnitude > 4f);
@@ -27,7 +26,7 @@ public class MatchJobTests
 			bot.transform.position = me.transform.position + new Vector3(6f, 0f, 0f);
 			w.AimAt(me, bot.transform.position);
 			int hp = bot.Hp;
-			for (int i = 0; i < 30 && bot.SingleAttackerId != me.Id; i++) w.Tap(new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2));
+			for (int i = 0; i < 30 && bot.SingleAttackerId != me.Id; i++) w.Tap(World.RightHalf);
 			Assert.Equal(me.Id, bot.SingleAttackerId);
 			Assert.True(bot.Hp < hp);
 			World.Screen<SceneIngame>().OpenLeaveGame();
@@ -65,7 +64,7 @@ public class MatchJobTests
 			w.WalkTo(me, () => to);
 			w.RunUntil(() => (new Vector3(w.Last("updatestate").Stream.GetFloat("posx"), 0f, w.Last("updatestate").Stream.GetFloat("posz")) - to).magnitude < 2f, 5f);
 			w.RunUntil(() => !me.IsPowerTime(), 10f);
-			w.Tap(new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2));
+			w.Tap(World.RightHalf);
 			w.RunUntil(() => w.Received("shoottest") == 1, 5f);
 			w.Tap(GameMain.Instance.m_Buttons.Single(b => b.Type == ButtonType.Exit).transform.position);
 			w.RunUntil(() => World.Screen<PopupLeaveGame>().isActiveAndEnabled);
@@ -149,7 +148,7 @@ public class MatchJobTests
 			w.WalkTo(me, () => other.transform.position, 6f, 30f);
 			w.AimAt(me, other.transform.position);
 		}
-		w.Tap(new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2));
+		w.Tap(World.RightHalf);
 	}
 
 	// Job 13: in single play, with the bots stopped, the robot walks over two pick-ups of three attack parts each, laid

@@ -76,6 +76,9 @@ public sealed class World : IDisposable
 		Input.touches = new Touch[0];
 	}
 
+	// The middle of the right half of the screen, where a finger turns the robot or, with a tap, fires.
+	public static Vector2 RightHalf { get { return new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2); } }
+
 	public void Tap(Vector2 at)
 	{
 		Touch(1, at, TouchPhase.Began);
@@ -103,7 +106,7 @@ public sealed class World : IDisposable
 	// given a dot product just above 1 and finds no target).
 	public void AimAt(Player me, Vector3 at)
 	{
-		Vector2 d = Flat(at - me.transform.position), from = new Vector2(UnityEngine.Screen.width * 3 / 4, UnityEngine.Screen.height / 2);
+		Vector2 d = Flat(at - me.transform.position), from = RightHalf;
 		float turn = Mathf.DeltaAngle(me.CameraDirection, Mathf.Atan2(d.x, d.y) * Mathf.Rad2Deg);
 		Vector2 drag = new Vector2(Mathf.Round(turn / (180f * PlayManager.Instance.m_PlayerControl.m_Sensitive) * UnityEngine.Screen.height * 0.25f) + 1f, 0f);
 		Touch(1, from, TouchPhase.Began);
