@@ -97,7 +97,13 @@ public static class Host
 		Build("Gameplay", new[] { typeof(GamePlay) }, typeof(PlayManager), typeof(SinglePlay), typeof(EffectManager), typeof(CameraEffect));
 		PlayManager play = (PlayManager)s_Scene[typeof(PlayManager)];
 		play.m_NewPlayerPrefab = Enumerable.Range(0, Robots).Select(i => Robot()).ToArray();
+		// The range in which the map's pick-ups are streamed in around the robot, and the most it holds at once.
+		play.m_ScopeItemDistance = 30;
+		play.m_ScopeItemDistanceMin = 20;
+		play.m_ScopeItemDistanceMax = 40;
+		play.m_ScopeItemMax = 50;
 		play.m_JacoPrefab = Prefab(typeof(Jaco), typeof(Target), typeof(Animator), typeof(DistanceFade), typeof(UnityEngine.AI.NavMeshAgent));
+		play.m_DronePrefab = Prefab(typeof(Drone), typeof(DistanceFade));
 		play.m_ExplosionItemPrefab = Prefab(typeof(ExplosionItem), typeof(Target), typeof(DistanceFade));
 		play.m_PrefabSpawnItem = Enumerable.Range(0, 12).Select(i => Prefab(typeof(SpawnItem), typeof(Animation))).ToArray();
 		// The bullets by weapon type, as PlayManager creates them.
@@ -228,6 +234,8 @@ public static class Host
 			return named != null && typeof(Component).IsAssignableFrom(named) ? Prefab(named) : Child(name, owner);
 		}
 		if (type == typeof(Transform) || type == typeof(RectTransform)) return Child(name, owner).transform;
+		// A list of materials that its owner switches between (a drone's, a bomb ball's): blank ones.
+		if (entry && type == typeof(Material)) return new Material((Shader)null);
 		if (!typeof(Component).IsAssignableFrom(type))
 			return typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
 		if (type.IsAbstract) return null;

@@ -151,9 +151,10 @@ public class MatchJobTests
 		w.Tap(World.RightHalf);
 	}
 
-	// Job 13: in single play, with the bots stopped, the robot walks over two pick-ups of three attack parts each, laid
-	// away from the bots; SinglePlay.DoParts raises its parts to 6, and the first attack upgrade (skill 7) plays on the
-	// match's upgrade list and joins the robot's upgrades.
+	// Job 13: in single play, with the bots stopped, the robot walks to the nearest part that single play laid on the map
+	// (streamed in around the robot by PlayManager's range), again and again; SinglePlay.DoParts raises its parts to the
+	// upgrade count, and the first attack or armor upgrade (skill 7 or 12) plays on the match's upgrade list and joins
+	// the robot's upgrades.
 	[Fact]
 	public void TouchedPartsUpgradeTheRobotInSinglePlay()
 	{
@@ -161,17 +162,23 @@ public class MatchJobTests
 		{
 			Player me = PlayManager.Instance.FindPlayer();
 			SinglePlayTests.Bot(w);
-			int[] ids = { PlayManager.Instance.GenSpawnItemID(), PlayManager.Instance.GenSpawnItemID() };
-			Vector3 at = new[] { Vector3.right, Vector3.left, Vector3.forward, Vector3.back }.Select(d => me.transform.position + d * 10f)
-				.OrderByDescending(p => SinglePlayTests.Bots().Min(b => (b.transform.position - p).magnitude)).First();
-			foreach (int id in ids) PlayManager.Instance.CreateSpawnItem(id, 3, at, 30, 0, 0, -1);
-			w.Run(1.6f);
-			Vector3[] spots = UnityEngine.Object.FindObjectsOfType<SpawnItem>().Where(s => ids.Contains(s.Id)).Select(s => s.transform.position).ToArray();
-			foreach (Vector3 spot in spots) w.WalkTo(me, () => spot);
-			w.RunUntil(() => me.SinglePartsAtk == 6, 3f);
-			UIUpgradeSlot slot = World.Screen<SceneIngame>().m_AtkUpgradeList.Single(s => s.m_SkillId == 7);
+			int count = (int)TableManager.Instance.GetConst("AtkUpgradePartCount").value;
+			int[] parts = TableManager.Instance.m_Parts.Values.Where(p => p._ability_type != _ABILITYTYPE.ITEM).Select(p => p.id).ToArray();
+			for (int walks = 0; walks < 15 && me.SinglePartsAtk < count && me.SinglePartsDef < count; walks++)
+			{
+				// With none in range, 15 m on toward the map's middle.
+				Vector3 spot = UnityEngine.Object.FindObjectsOfType<SpawnItem>().Where(s => s.LifeTime == -1 && parts.Contains(s.SpawnItemdId))
+					.OrderBy(s => (s.transform.position - me.transform.position).magnitude).Select(s => (Vector3?)s.transform.position).FirstOrDefault()
+					?? me.transform.position * (1f - 15f / me.transform.position.magnitude);
+				w.WalkTo(me, () => me.SinglePartsAtk < count && me.SinglePartsDef < count ? spot : me.transform.position, 1f, 20f);
+				w.Run(0.5f);
+			}
+			bool atk = me.SinglePartsAtk >= count;
+			Assert.True(atk || me.SinglePartsDef >= count);
+			SceneIngame ingame = World.Screen<SceneIngame>();
+			UIUpgradeSlot slot = (atk ? ingame.m_AtkUpgradeList : ingame.m_DefUpgradeList).Single(s => s.m_SkillId == (atk ? 7 : 12));
 			w.RunUntil(() => slot.m_Effect.activeSelf, 3f);
-			w.RunUntil(() => GameManager.Instance.m_MyAssetData.GetUpgradeInfo(7) != null, 3f);
+			w.RunUntil(() => GameManager.Instance.m_MyAssetData.GetUpgradeInfo(atk ? 7 : 12) != null, 3f);
 			Assert.Empty(w.Exceptions);
 		}
 	}

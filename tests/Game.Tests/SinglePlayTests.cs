@@ -160,4 +160,22 @@ public class SinglePlayTests
 			Assert.Null(ai.m_Target);
 		}
 	}
+
+	// An attack upgrade's drone (skill 4) joins the robot and shoots a bot that the robot faces within its range.
+	[Fact]
+	public void AnUpgradesDroneShootsABotThatTheRobotFaces()
+	{
+		using (World w = World.SinglePlay())
+		{
+			Player me = PlayManager.Instance.FindPlayer();
+			Player bot = Bot(w);
+			SinglePlay.Instance.DoSkill(me, 4);
+			w.WalkTo(me, () => bot.transform.position, 10f, 30f);
+			w.AimAt(me, bot.transform.position);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<Drone>());
+			int hp = bot.Hp;
+			w.RunUntil(() => bot.Hp < hp, 10f);
+			Assert.Empty(w.Exceptions);
+		}
+	}
 }
