@@ -164,21 +164,23 @@ public class MatchJobTests
 			SinglePlayTests.Bot(w);
 			int count = (int)TableManager.Instance.GetConst("AtkUpgradePartCount").value;
 			int[] parts = TableManager.Instance.m_Parts.Values.Where(p => p._ability_type != _ABILITYTYPE.ITEM).Select(p => p.id).ToArray();
-			for (int walks = 0; walks < 15 && me.SinglePartsAtk < count && me.SinglePartsDef < count; walks++)
+			Func<bool> belowCount = () => me.SinglePartsAtk < count && me.SinglePartsDef < count;
+			for (int walks = 0; walks < 15 && belowCount(); walks++)
 			{
 				// With none in range, 15 m on toward the map's middle.
 				Vector3 spot = UnityEngine.Object.FindObjectsOfType<SpawnItem>().Where(s => s.LifeTime == -1 && parts.Contains(s.SpawnItemdId))
 					.OrderBy(s => (s.transform.position - me.transform.position).magnitude).Select(s => (Vector3?)s.transform.position).FirstOrDefault()
 					?? me.transform.position * (1f - 15f / me.transform.position.magnitude);
-				w.WalkTo(me, () => me.SinglePartsAtk < count && me.SinglePartsDef < count ? spot : me.transform.position, 1f, 20f);
+				w.WalkTo(me, () => belowCount() ? spot : me.transform.position, 1f, 20f);
 				w.Run(0.5f);
 			}
+			Assert.False(belowCount());
 			bool atk = me.SinglePartsAtk >= count;
-			Assert.True(atk || me.SinglePartsDef >= count);
+			int skill = atk ? 7 : 12;
 			SceneIngame ingame = World.Screen<SceneIngame>();
-			UIUpgradeSlot slot = (atk ? ingame.m_AtkUpgradeList : ingame.m_DefUpgradeList).Single(s => s.m_SkillId == (atk ? 7 : 12));
+			UIUpgradeSlot slot = (atk ? ingame.m_AtkUpgradeList : ingame.m_DefUpgradeList).Single(s => s.m_SkillId == skill);
 			w.RunUntil(() => slot.m_Effect.activeSelf, 3f);
-			w.RunUntil(() => GameManager.Instance.m_MyAssetData.GetUpgradeInfo(atk ? 7 : 12) != null, 3f);
+			w.RunUntil(() => GameManager.Instance.m_MyAssetData.GetUpgradeInfo(skill) != null, 3f);
 			Assert.Empty(w.Exceptions);
 		}
 	}
