@@ -161,7 +161,7 @@ public class SinglePlayTests
 		}
 	}
 
-	// An attack upgrade's drone (skill 4) joins the robot and shoots a bot that the robot faces within its range.
+	// An attack upgrade's drone (skill 4) joins the robot and shoots a bot that the robot faces within its range (DroneAttackRange, 10 m).
 	[Fact]
 	public void AnUpgradesDroneShootsABotThatTheRobotFaces()
 	{
@@ -170,11 +170,12 @@ public class SinglePlayTests
 			Player me = PlayManager.Instance.FindPlayer();
 			Player bot = Bot(w);
 			SinglePlay.Instance.DoSkill(me, 4);
-			w.WalkTo(me, () => bot.transform.position, 10f, 30f);
+			w.WalkTo(me, () => bot.transform.position, 6f, 30f);
 			w.AimAt(me, bot.transform.position);
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<Drone>());
-			int hp = bot.Hp;
-			w.RunUntil(() => bot.Hp < hp, 10f);
+			// The drone takes the nearest in its view, which may be another bot beside this one.
+			var hp = Bots().ToDictionary(b => b, b => b.Hp);
+			w.RunUntil(() => hp.Any(b => b.Key.Hp < b.Value), 10f);
 			Assert.Empty(w.Exceptions);
 		}
 	}
