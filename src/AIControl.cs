@@ -162,7 +162,7 @@ public class AIControl : MonoBehaviour {
                 int safe = 0;
                 do {
                     if (GameManager.Instance.m_GameType == GameType._LASTMANSTANDING &&
-                        !PlayManager.Instance.m_SurvivalZone.InLastZone(this.transform.position) && m_StateCoolTimer <= 0f)
+                        !PlayManager.Instance.m_SurvivalZone.InLastZone(this.transform.position))
                     {
                         m_PatrolPosition = PlayManager.Instance.m_SurvivalZone.FindPosition();
                     }
