@@ -53,6 +53,7 @@ public class Beam : MonoBehaviour
         m_Step = 0;
 
         m_IsHit = false;
+        m_IsEffectSpawned = false;
         m_Timer = 0;
 
         m_LineRenderer.enabled = true;
