@@ -37,6 +37,7 @@ public class BombBall : MonoBehaviour {
     
     public SkinnedMeshRenderer m_SkinnedMesh = null;
     public Material[] m_Material = null;
+    private Material[] m_MaterialInstances = null;
 
     public DistanceFade m_DistanceFade = null;
     public GameObject m_Shadowblob = null;
@@ -299,12 +300,30 @@ public class BombBall : MonoBehaviour {
     public void SetMaterial(Material material) {
         // Each submesh slot gets its own copy of the material, so later edits don't reach the
         // shared asset.
-        Material [] meterials = new Material[m_SkinnedMesh.materials.Length];
-        for(int i = 0;i < m_SkinnedMesh.materials.Length;i++) {
+        Material [] meterials = new Material[m_SkinnedMesh.sharedMaterials.Length];
+        for(int i = 0;i < meterials.Length;i++) {
             Material newMaterial = new Material(material);
             meterials[i] = newMaterial;
         }
         m_SkinnedMesh.materials = meterials;
+        DestroyMaterialInstances();
+        m_MaterialInstances = meterials;
+    }
+
+    private void DestroyMaterialInstances() {
+        if (m_MaterialInstances == null) {
+            return;
+        }
+        for (int i = 0; i < m_MaterialInstances.Length; i++) {
+            if (m_MaterialInstances[i] != null) {
+                Destroy(m_MaterialInstances[i]);
+            }
+        }
+        m_MaterialInstances = null;
+    }
+
+    private void OnDestroy() {
+        DestroyMaterialInstances();
     }
 
     public DistanceFade DistanceFade {
