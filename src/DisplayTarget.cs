@@ -134,6 +134,7 @@ public class DisplayTarget : MonoBehaviour
 		} else if (type == WeaponType.missile) {
 			m_TargetVulcan.gameObject.SetActive (false);
 			m_TargetShotgun.gameObject.SetActive (false);
+			m_TargetMissileRoot.gameObject.SetActive (value);
 			m_CannonOff.SetActive (false);
 			m_CannonOn.SetActive (false);
 			m_CannonLineOff.SetActive (false);
