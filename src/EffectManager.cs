@@ -51,6 +51,7 @@ public class EffectManager : MonoBehaviour {
 		
 		GameObject obj = CreateEffect(type);
 		obj.SetActive(true);
+		obj.transform.localScale = effect.prefab.transform.localScale;
 		
 		if(parent != null) {
 			obj.transform.SetParent(parent);
@@ -106,6 +107,11 @@ public class EffectManager : MonoBehaviour {
 		obj.transform.position = pos;
 		obj.transform.rotation = rot;
 		obj.transform.localScale = scale;
+		
+		var ea = obj.GetComponent<EffectAttach>();
+		if(ea != null) {
+			ea.enabled = false;
+		}
 		
 		DisplayEffect displayEffect = new DisplayEffect();
 		displayEffect.obj = obj;
