@@ -35,8 +35,8 @@ public class FadeCanvas : MonoBehaviour
             if (m_AutoHide)
             {
                 m_HideTimer = m_HideTime;
-                // With auto fade and auto hide, the canvas starts fully shown and fades out over
-                // 0.5s, then closes.
+                // With auto fade and auto hide, the canvas starts fully shown, stays for the hide
+                // time, then fades out over 0.5s and closes.
                 FadeOut(true, 0.5f);
             }
             else
@@ -104,9 +104,9 @@ public class FadeCanvas : MonoBehaviour
 
     void Update(float dt)
     {
-        // States 0 and 3 both run the hide countdown, so a fade-out started in state 3 stops here
-        // and never reaches the close step.
-        if (m_State == 0 || m_State == 3)
+        // State 0 runs the hide countdown; state 3 holds until its countdown ends, then falls
+        // through to the fade step and the close step.
+        if (m_State == 0 || (m_State == 3 && m_HideTimer > 0f))
         {
             if (m_AutoHide && m_HideTime > 0f)
             {
@@ -114,7 +114,7 @@ public class FadeCanvas : MonoBehaviour
                 if (m_HideTimer < 0f)
                 {
                     m_HideTimer = 0;
-                    FadeOut();
+                    if (m_State == 0) FadeOut();
                 }
             }
             return;
