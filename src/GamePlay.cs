@@ -134,6 +134,7 @@ public class GamePlay : MonoBehaviour {
 	
 	IEnumerator ShareScreen() {
 		String path = Application.temporaryCachePath + "/screenshot.jpg";
+		yield return new WaitForEndOfFrame();
 		CaptureImage (path);
 
 		// Polls every 0.05 seconds until the file exists; it never ends if the write never lands.
