@@ -107,7 +107,10 @@ namespace Gamelib
 
         public IEnumerator ShowInterstitialAdCoroutine (float timeout = 5f,OnResult callback = null)
         {
-            if ( m_InterstitialAd == null ){
+            if ( m_InterstitialAd == null || m_InterstitialState == 2 ){
+                if ( m_InterstitialAd != null )
+                    m_InterstitialAd.Destroy();
+                m_InterstitialState = 0;
                 InitInterstitialAd();
             }
 
@@ -168,6 +171,10 @@ namespace Gamelib
         {
             if ( m_RewardBasedVideo == null )
                 InitRewardedVideo();
+            else if ( m_RewardBasedVideoState != 0 && m_RewardBasedVideoState != 1 ){
+                m_RewardBasedVideoState = 0;
+                StartCoroutine(RewardReload(0f));
+            }
             float t = Time.realtimeSinceStartup;
             while (m_RewardBasedVideoState == 0) {
                 if ((Time.realtimeSinceStartup - t)>= timeout){
@@ -176,6 +183,12 @@ namespace Gamelib
                     yield break;
                 }
                 yield return null;
+            }
+
+            if (m_RewardBasedVideoState == -2){
+                if (callback != null)
+                    callback(-2);
+                yield break;
             }
 
             m_RewardBasedVideoState = 1;

@@ -54,6 +54,10 @@ namespace GoogleMobileAds.Api
 		public void Show()
 		{
 		}
+
+		public void Destroy()
+		{
+		}
 	}
 
 	public class RewardBasedVideoAd
