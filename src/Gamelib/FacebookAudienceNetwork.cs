@@ -112,6 +112,8 @@ namespace Gamelib
 				yield return null;
 			}
 			m_InterstitialAd.Show();
+			m_InterstitialAd = null;
+			m_InterstitialAdLoaded = false;
 
 			if(callback != null)
 				callback();
