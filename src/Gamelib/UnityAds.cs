@@ -41,7 +41,7 @@ namespace Gamelib
 			{
 				yield return null;
 			}
-			if (callback != null) callback((m_RewardState == 2) ? -1 : 1);
+			if (callback != null) callback((m_RewardState == 1) ? 1 : -1);
 	    }
 	
 	    private void HandleShowResult(ShowResult result)
