@@ -85,6 +85,7 @@ public class Jaco : MonoBehaviour {
 		
 		m_Holdrand = seed;
 		m_PivotPos = pivot_pos;
+		m_Speed = speed;
 		
 		transform.position = start_pos;
 
@@ -340,7 +341,7 @@ public class Jaco : MonoBehaviour {
 		float d = d1-d2;
 
 		if(d < 0)
-			d = 360 + -d%360;
+			d = 360 - (-d%360);
 		else
 			d %= 360;
 
