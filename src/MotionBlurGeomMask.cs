@@ -26,9 +26,9 @@ public class MotionBlurGeomMask : MonoBehaviour
         // Scales velocity to a 48 fps frame so blur length stays steady across frame rates; a zero
         // deltaTime, as when paused, falls back to 1. At 24 fps s is 0.5.
         float s = (Time.deltaTime == 0) ? 1 : 1.0f / m_BaseFPS / Time.deltaTime; //for timeScale
-        // Screen.height / Screen.width is integer division, so it is 0 whenever the height is less
-        // than the width.
-        Shader.SetGlobalVector("_VelScale", new Vector4(s, Screen.height / Screen.width * s, 0, 0));
+        // Screen.height / Screen.width is computed as a float, so the ratio is kept whenever the
+        // height is less than the width.
+        Shader.SetGlobalVector("_VelScale", new Vector4(s, (float)Screen.height / Screen.width * s, 0, 0));
     }
 
     void LateUpdate()
