@@ -391,7 +391,8 @@ public class Networks
 			{
 				if (m_RecvBufferPos == m_RecvBuffer.Length)
 				{
-					return;
+					Array.Resize(ref m_RecvBuffer, m_RecvBuffer.Length * 2);
+					RecvLZDecoded(buff, offset, len);
 				}
 				else
 				{
@@ -598,6 +599,12 @@ public class Networks
 
 	public void LZEnable(bool enable)
 	{
+		if (!enable)
+		{
+			m_LZCoder = null;
+			return;
+		}
+
 		m_LZCoder = new LzCoder(this);
 
 		m_LZCoder.SetCipherKey("PLACEHOLDER_CIPHER_KEY_012345678901234567890123456789012345678901234567890123456");
@@ -667,6 +674,11 @@ public class Networks
 		}
 		catch (System.Exception )
 		{
+			Socket socket = (Socket)ar.AsyncState;
+			if (socket != m_Socket)
+				return;
+
+			SetState(State.DisconnectedSignal);
 		}
 	}
 
@@ -750,7 +762,9 @@ public class Networks
 			}
 			else
 			{
-				Send(m_SendBuffer, m_SendBufferPos);
+				byte[] packet = new byte[m_SendBufferPos];
+				Array.Copy(m_SendBuffer, 0, packet, 0, m_SendBufferPos);
+				Send(packet, m_SendBufferPos);
 			}
 			m_SendBufferPos = 0;
 		}
@@ -788,6 +802,9 @@ public class Networks
 					m_RecvOff = 0;
 				}
 			}
+
+			if (m_State != State.Connected && m_State != State.ConnectUDP)
+				return;
 
 			if (m_State == State.ConnectUDP)
 			{
