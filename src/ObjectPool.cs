@@ -92,6 +92,7 @@ public class ObjectPool<T, K>
             // callbacks on them.
             if(m_List[ii].Object.Equals(null))
             {
+                m_Pool.Remove(m_List[ii]);
                 m_List.RemoveAt(ii);
                 --ii;
 
