@@ -24,11 +24,13 @@ public class PlayAnimation : MonoBehaviour {
 	}
 
 	IEnumerator Play() {
-		// Loops until disabled; an empty sprite array would spin forever without yielding.
+		// Loops until disabled; an empty sprite array waits one frame per pass.
 		while (true) {
+			if (m_Sprites.Length == 0) yield return null;
 			
 			for(int i=0;i<m_Sprites.Length;i++) {
-				m_SpriteRenderer.sprite = m_Sprites[i];
+				if (m_SpriteRenderer != null) m_SpriteRenderer.sprite = m_Sprites[i];
+				if (m_Image != null) m_Image.sprite = m_Sprites[i];
 				yield return new WaitForSeconds(m_AnimationSpeed);
 			}
 		}
