@@ -1103,7 +1103,7 @@ public class PlayManager : MonoBehaviour
             int roboiteminc = 0;
             for (int i = 0; i < targetid.Length; i++)
             {
-                if (targettype[i] == (int)_CHARACTERTYPE.Robot && targethp[i] <= 0)
+                if (attacker.Puppet == false && targettype[i] == (int)_CHARACTERTYPE.Robot && targethp[i] <= 0)
                 {
                     roboiteminc++;
                 }
@@ -2313,7 +2313,7 @@ public class PlayManager : MonoBehaviour
             return;
         }
 
-        if (player == null && target == null)
+        if (player == null || target == null)
             return;
 
         // A megabot target is not knocked back and takes no hp change. Only the attacker reacts.
@@ -2688,7 +2688,8 @@ public class PlayManager : MonoBehaviour
     {
         if (m_PlayKillAnimation == true)
         {
-            m_PendingKillCount = count;
+            int stored = GameManager.Instance.m_MyAssetData.GetInt(AssetType.kill);
+            m_PendingKillCount = ((m_PendingKillCount != -1) ? m_PendingKillCount : stored) + (count - stored);
             UpdateCombo();
             return;
         }

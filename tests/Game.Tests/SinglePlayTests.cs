@@ -76,6 +76,17 @@ public class SinglePlayTests
 			Assert.Equal(1, GameManager.Instance.m_MyAssetData.GetInt(AssetType.server_killcount));
 			Assert.InRange(Items(1, 11) - parts, 3, 5);
 			Assert.InRange(Items(102) - coins, 3, 5);
+
+			// Kills that land while the medal of a new grade plays (1.6 s) all count: 4 + 3 crosses the first grade (5).
+			GameManager.Instance.m_MyAssetData.SetInt(AssetType.kill, 4);
+			w.RunUntil(() => Bots().Count(p => !p.IsPowerTime() && !p.IsDead()) >= 3, 10f);
+			foreach (Player other in Bots().Where(p => !p.IsPowerTime() && !p.IsDead()).Take(3))
+			{
+				other.UpdateHpRecovery(5);
+				Shoot(me, other);
+			}
+			w.Run(2f);
+			Assert.Equal(7, GameManager.Instance.m_MyAssetData.GetInt(AssetType.kill));
 		}
 	}
 
