@@ -124,7 +124,7 @@ public partial class Player : MonoBehaviour {
 		
 		// 메가봇 충돌후
 		if(m_WalkState == WalkState.KnockBack && !m_IsGhost ) {
-			if(m_WalkStateTimer <= m_KnockBackFlyTime && m_ChargingTarget!= null && !m_ChargingTarget.IsDead() ) {
+			if(m_WalkStateTimer <= m_KnockBackFlyTime && (m_ObjecCharging || (m_ChargingTarget!= null && !m_ChargingTarget.IsDead())) ) {
 				// When knocked back by an object, the push is opposite to the facing direction.
 				// When knocked back by a robot, it is directly away from that robot's current
 				// position.
@@ -334,7 +334,7 @@ public partial class Player : MonoBehaviour {
 
 		// 차징 효과 궤적 상태 갱신
 		if(m_WalkState== WalkState.KnockBack && !m_IsGhost ) {
-			if(m_WalkStateTimer <= m_KnockBackFlyTime && m_ChargingTarget!= null && !m_ChargingTarget.IsDead() ) {
+			if(m_WalkStateTimer <= m_KnockBackFlyTime && (m_ObjecCharging || (m_ChargingTarget!= null && !m_ChargingTarget.IsDead())) ) {
 				Vector3 charging_dir = (m_ObjecCharging? transform.forward : ( m_ChargingTarget.transform.position - transform.position ).normalized);
 				float knockbackSpeed =  ((m_ObjecCharging )? s_KnockBackSpeedExplosionItem : m_RobotData.knockbackspeed );
 
