@@ -286,7 +286,7 @@ public partial class Player : MonoBehaviour
 		{
 			m_TurretAnimator.Play("shoot", 0, 0);	
 			m_TurretShootTime = 0.5f;
-			m_AnchorShootTime = 0;
+			m_TurretAnchorShootTime = 0;
 		}
 		
 		if(state == TurretState.IDLE)
