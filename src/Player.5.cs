@@ -133,8 +133,9 @@ public partial class Player : MonoBehaviour
 					dest.y = pos2.y;
 					var dir = (dest - pos2).normalized;
 
-					// A pellet that hits a wall is shortened to the wall. attack_distance is not
-					// reset between pellets, so a later pellet keeps the last wall distance.
+					// A pellet that hits a wall is shortened to the wall. attack_distance is
+					// reset to full range for each pellet.
+					attack_distance = len;
 					if (ShootRaycast (pos2, dir, len, ref endpos)) {
 						attack_distance = (endpos - pos2).magnitude;
 						dest = endpos;
