@@ -89,6 +89,7 @@ public class PopupMatchWait : SPController
             Protocol.WriteStream writeStream = GameManager.Instance.CreateStream("leave_request");
             GameManager.Instance.Send(writeStream);
         }
+        m_TextPeople.text = StringUtil.ToStringCostType(m_People.value);
         // The bar spins at 180 degrees per second, clockwise.
         m_Bar.transform.Rotate(0f, 0f, 180f * Time.deltaTime * -1f);
     }
@@ -113,7 +114,7 @@ public class PopupMatchWait : SPController
 
     public void UpdateBar(int current, int minimumplayer)
     {
-        // m_People is updated here, but its text is only written on enable.
+        // m_People is updated here; its text is written each frame in Update.
         m_People.value = current;
         m_MinimumPlayer = minimumplayer;
     }

@@ -85,12 +85,13 @@ public class MatchJobTests
 		using (World w = World.Lobby())
 		using (OtherGame b = new OtherGame(w.Server.Port))
 		{
-			w.Server.MinimumPlayers = 2;
+			w.Server.MinimumPlayers = 3;
 			Both(w, b, () => b.Game.IsLobby() && w.Received("ready_to_play") == 2);
 			LocalPrefs.SetInt("playhelp", 1);
 			GameManager.Instance.SelectBot = Enumerable.Range(10, 6).First(id => GameManager.Instance.m_MyAssetData.GetRobotUnlock(id) == 1);
 			World.Screen<SceneMain>().ClickSelectMode((int)GameConstants.GAMEMODE.NORMAL);
 			World.Screen<SceneMain>().ClickStartButton();
+			w.RunUntil(() => World.Screen<PopupMatchWait>().isActiveAndEnabled);
 			int robot = Enumerable.Range(10, 6).First(id => b.Game.m_MyAssetData.GetRobotUnlock(id) == 1);
 			b.In(() =>
 			{
@@ -99,6 +100,13 @@ public class MatchJobTests
 				b.Screen("SceneMain").ClickSelectMode((int)GameConstants.GAMEMODE.NORMAL);
 				b.Screen("SceneMain").ClickStartButton();
 			});
+			// A's wait popup counts B, who joins the queue while it is open. B leaves and comes back once the server
+			// waits for two.
+			Both(w, b, () => World.Screen<PopupMatchWait>().m_TextPeople.text == StringUtil.ToStringCostType(2));
+			w.Server.MinimumPlayers = 2;
+			b.In(() => b.Screen("PopupMatchWait").ClickCancel());
+			Both(w, b, () => !b.IsActive("PopupMatchWait"));
+			b.In(() => b.Screen("SceneMain").ClickStartButton());
 			Both(w, b, () => GameManager.Instance.IsGameplay() && b.Game.IsGameplay());
 			Player me = PlayManager.Instance.FindPlayer();
 			Player other = UnityEngine.Object.FindObjectsOfType<Player>().Single(p => p.Id > 0 && p != me);
