@@ -33,6 +33,7 @@ public class PopupNicknameChange : SPController
         {
             ClickClose();
         });
+        m_InputField.onEndEdit.RemoveAllListeners();
         m_InputField.onEndEdit.AddListener(delegate(string val)
         {
             // onEndEdit also fires when focus is lost. Only Enter commits.
