@@ -290,10 +290,10 @@ public class PopupResult : SPController
 			m_ImageSurvivalTimeGauge.fillAmount = (float)reward / goal;
 
 			// The gauge is drawn once with the full reward here while Update ignores the slide;
-			// after the delay the slide is reset to 0 and animates back up to reward.
+			// the slide starts at 0 and, after the delay, animates back up to reward.
 			m_PlayAnim = false;
 
-			m_SlideSurvivalGold.SetValue(reward);
+			m_SlideSurvivalGold.SetValue(0);
 
 			var time = GameManager.Instance.LeftTime(SchaduleType.SurvivalRemainTime);
 			if (time.TotalSeconds < 0)
@@ -316,7 +316,7 @@ public class PopupResult : SPController
 		else if (GameManager.Instance.m_GameType == GameType._SURVIVAL)
 		{
 			m_PlayAnim = true;
-			m_SlideSurvivalGold.value = 0;
+			m_SlideSurvivalGold.value = reward;
 		}
 
 		yield return new WaitForSeconds(3.5f);
@@ -480,8 +480,7 @@ public class PopupResult : SPController
 				NetworkWait.Open(true, true, -1);
 				yield return StartCoroutine(GameManager.Instance.LoginServer());
 
-				// If reconnecting fails, the lobby transition runs, but execution still continues
-				// to release and send revive.
+				// If reconnecting fails, the lobby transition runs and the revive is not sent.
 				if (!GameManager.Instance.IsOnline())
 				{
 					NetworkWait.Close();
@@ -491,6 +490,7 @@ public class PopupResult : SPController
 					"fadein");
 
 					yield return StartCoroutine(EnterLobby());
+					yield break;
 				}
 
 				PlayManager.Instance.ReleaseAll();
