@@ -20,6 +20,8 @@ public class SPManager : MonoBehaviour
     public SPController[] Scenes;
     Dictionary<string, SPController> m_SceneList = new Dictionary<string, SPController>();
     Dictionary<string , OnBackEventDelegate> m_BackEventDelegate = new Dictionary<string, OnBackEventDelegate>();
+    List<string> m_SceneOrder = new List<string>();
+    List<string> m_BackEventOrder = new List<string>();
     OnExitEventDelegate     m_ExitEventDelegate = null;
 
     void Awake()
@@ -55,6 +57,7 @@ public class SPManager : MonoBehaviour
     void AddList(string sceneName, SPController sp)
     {
         m_SceneList.Add(sceneName, sp);
+        m_SceneOrder.Add(sceneName);
     }
 
     void RemoveList(string sceneName)
@@ -62,6 +65,7 @@ public class SPManager : MonoBehaviour
         if (m_SceneList.ContainsKey(sceneName))
         {
             m_SceneList.Remove(sceneName);
+            m_SceneOrder.Remove(sceneName);
         }
     }
 
@@ -75,8 +79,8 @@ public class SPManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The list's last value is taken as the top screen, which depends on the dictionary keeping
-    /// insertion order after removals.
+    /// The list's last value is taken as the top screen, found through the opening-order list of
+    /// screen names.
     /// </summary>
     IEnumerator OpenScene(string sceneName, object data, string anim)
     {
@@ -91,7 +95,7 @@ public class SPManager : MonoBehaviour
         {
             if (m_SceneList.Count > 0)
             {
-                var back = m_SceneList.Values.Last();
+                var back = m_SceneList[m_SceneOrder.Last()];
                 back.OnFocus(false);
             }
             AddList(sn, sp);
@@ -128,6 +132,7 @@ public class SPManager : MonoBehaviour
                 if (m_BackEventDelegate.ContainsKey(sn))
                 {
                     m_BackEventDelegate.Remove(sn);
+                    m_BackEventOrder.Remove(sn);
                 }
                 if (anim != String.Empty)
                 {
@@ -138,7 +143,7 @@ public class SPManager : MonoBehaviour
                 sp.OnFocus(false);
                 if (m_SceneList.Count > 0)
                 {
-                    var back = m_SceneList.Values.Last();
+                    var back = m_SceneList[m_SceneOrder.Last()];
                     back.OnFocus(true);
                 }
                 sp.gameObject.SetActive(false);
@@ -167,6 +172,7 @@ public class SPManager : MonoBehaviour
         if (!m_BackEventDelegate.ContainsKey(sceneName))
         {
             m_BackEventDelegate.Add(sceneName, backEvent);
+            m_BackEventOrder.Add(sceneName);
         }
     }
 
@@ -175,6 +181,7 @@ public class SPManager : MonoBehaviour
         if (m_BackEventDelegate.ContainsKey(sceneName))
         {
             m_BackEventDelegate.Remove(sceneName);
+            m_BackEventOrder.Remove(sceneName);
         }
     }
 
@@ -193,12 +200,13 @@ public class SPManager : MonoBehaviour
             {
                 // The last-added key stands for the newest handler; a null handler stays
                 // registered and blocks Escape from reaching the exit path.
-                string delegateKey = m_BackEventDelegate.Keys.Last();
+                string delegateKey = m_BackEventOrder.Last();
                 OnBackEventDelegate del = m_BackEventDelegate[delegateKey];
                 if (del != null)
                 {
                     del.Invoke();
                     m_BackEventDelegate.Remove(delegateKey);
+                    m_BackEventOrder.Remove(delegateKey);
                 }
             }
             else

@@ -196,18 +196,26 @@ public class RulesTests : FreshWorld
 		PopupBonusBoost bonus = Screen<PopupBonusBoost>("PopupBonusBoost");
 		bonus.m_TextBonus = new GameObject().AddComponent<Text>();
 		PopupExit exit = Screen<PopupExit>("PopupExit");
-		sp.Scenes = new SPController[] { bonus, exit };
+		PopupExit other = Screen<PopupExit>("PopupOther");
+		sp.Scenes = new SPController[] { bonus, exit, other };
 		int exitAsked = 0;
 		sp.SetExitDelegate(() => exitAsked++);
 
 		sp.Open("PopupBonusBoost", new PopupBonusBoostData(30));
 		sp.Open("PopupExit");
+		sp.Open("PopupOther");
 		Loop.Frame();
-		Assert.True(exit.gameObject.activeSelf && bonus.gameObject.activeSelf);
+		Assert.True(exit.gameObject.activeSelf && bonus.gameObject.activeSelf && other.gameObject.activeSelf);
+		// A screen closed from the middle and opened again is the newest one.
+		sp.Close("PopupExit");
+		sp.Open("PopupExit");
+		Loop.Frame();
 
 		PressBack();
 		Assert.False(sp.IsActive("PopupExit") || exit.gameObject.activeSelf);
-		Assert.True(sp.IsActive("PopupBonusBoost"));
+		Assert.True(sp.IsActive("PopupOther") && sp.IsActive("PopupBonusBoost"));
+		PressBack();
+		Assert.False(sp.IsActive("PopupOther"));
 		PressBack();
 		Assert.False(sp.IsActive("PopupBonusBoost") || bonus.gameObject.activeSelf);
 		Assert.Equal(0, exitAsked);
