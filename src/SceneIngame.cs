@@ -1014,7 +1014,7 @@ public class SceneIngame : SPController
         m_TextLastmanStandingWaitTime.text = "00:00:00";
         m_TextLastmanStandingMoveTime.text = "00:00:00";
 
-        GameManager.Instance.m_DailyTimes[(int)SchaduleType.LastManStandingWaitTime] = System.DateTime.Now.AddSeconds(waittime);
+        GameManager.Instance.m_DailyTimes[(int)SchaduleType.LastManStandingWaitTime] = System.DateTime.Now.AddSeconds(waittime - timer);
         m_LastmanStandingWarning.gameObject.SetActive(false);
     }
 
