@@ -347,6 +347,7 @@ public class SceneMain : SPController {
 			    }
 			    else
 			    {
+			        NetworkWait.Close();
 			        GameMain.Instance.OpenNotice(StringUtil.GetIngameText("notice_start_offline"), 1, false, 1f);
 			    }
 			}
