@@ -21,7 +21,7 @@ public class ScreenSpaceCanvas : MonoBehaviour {
 	/// Add panel to screen space canvas list, so that it can be arranged there
 	/// </summary>
 	public void AddToCanvas(GameObject objectToAdd) {
-		// Adds a null entry if the object has no DepthUI, which Sort then can't read.
+		// Adds a null entry if the object has no DepthUI, which Sort then drops.
 		panels.Add (objectToAdd.GetComponent<DepthUI>());
 	}
 
@@ -29,6 +29,7 @@ public class ScreenSpaceCanvas : MonoBehaviour {
 	/// Sort the contents of the canvas
 	/// </summary>
 	private void Sort() {
+		panels.RemoveAll (p => p == null);
 		panels.Sort (delegate (DepthUI x, DepthUI y) {
 			return x.depth.CompareTo(y.depth);
 		});
