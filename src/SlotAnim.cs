@@ -28,7 +28,7 @@ public class SlotAnim : MonoBehaviour {
         }
         // Position in item units: a cubic ease-out covers m_Speed * count items, minus the same
         // amount taken modulo count, so at the end it sits exactly on m_Result.
-        float f = (m_Result + ((1f - Mathf.Pow(1f - m_Timer, 3f)) * m_Speed * (m_Items.Length)) - (m_Time*m_Speed*m_Items.Length)%(m_Items.Length)) % (m_Items.Length);
+        float f = (m_Result + ((1f - Mathf.Pow(1f - m_Timer, 3f)) * m_Speed * (m_Items.Length)) - (m_Speed*m_Items.Length)%(m_Items.Length)) % (m_Items.Length);
         
         for(int i=0; i<m_Items.Length; ++i) {
             // Wraps the position near the first and last items so the scale blends across the
