@@ -62,9 +62,9 @@ public class StoreTransform : MonoBehaviour
 
 			m_Ghost = goGhost.AddComponent<MeshFilter>();
 			m_MeshBuffer = new Mesh();
-			// The shared skinned mesh is assigned to the ghost and then edited, so the changes
-			// reach every user of that mesh.
-			m_Ghost.mesh = m_SkinnedMeshRenderer.sharedMesh;
+			// A copy of the shared skinned mesh is assigned to the ghost and then edited, so the
+			// changes stay on the ghost.
+			m_Ghost.mesh = Instantiate(m_SkinnedMeshRenderer.sharedMesh);
 
 			//(prev)position is post-skinning position is buffer 1
 			//(now)position is pre-skinning position is vertex
@@ -83,7 +83,7 @@ public class StoreTransform : MonoBehaviour
 
 	void OnEnable()
 	{
-		m_Matrix4x4 = transform.localToWorldMatrix;
+		m_Matrix4x4 = Camera.main.transform.worldToLocalMatrix * transform.localToWorldMatrix;
 		VelocityEnable(false);
 	}
 
@@ -121,7 +121,7 @@ public class StoreTransform : MonoBehaviour
 
 	public void Reset()
 	{
-		m_Matrix4x4 = transform.localToWorldMatrix;
+		m_Matrix4x4 = Camera.main.transform.worldToLocalMatrix * transform.localToWorldMatrix;
 	}
 
 	void LateUpdate()
