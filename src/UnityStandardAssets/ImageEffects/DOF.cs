@@ -38,6 +38,7 @@ namespace UnityStandardAssets.ImageEffects
 
         void OnRenderImage(RenderTexture source, RenderTexture destination)
 		{
+            if (m_Material == null) Start();
             // Despite the name, this target is full source size, so the "down sampling" pass keeps
             // the resolution.
             RenderTexture halfSrc = RenderTexture.GetTemporary(source.width, source.height, 0, RenderTextureFormat.ARGB32);
