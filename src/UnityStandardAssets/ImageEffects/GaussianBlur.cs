@@ -36,6 +36,7 @@ namespace UnityStandardAssets.ImageEffects
 
         private void OnRenderImage(RenderTexture source, RenderTexture destination)
         {
+            if (m_Material == null) Start();
             // m_BloomSrc must be assigned; bloom is taken from it, not from the camera source, at
             // half its size.
             int dWidth = m_BloomSrc.width / 2;
