@@ -51,7 +51,7 @@ namespace UnityStandardAssets.ImageEffects
             Shader.EnableKeyword("_DYNAMICRANGE");
             Shader.SetGlobalFloat("_DynamicRange", _luminance);
 
-            if (m_Scale != 1.0f)
+            if (m_Scale > 0.0f && m_Scale != 1.0f)
             {
                 // When m_Scale is not 1, the main camera renders off-screen at scaled size, for
                 // example 0.5 on 1920x1080 gives 960x540, and that texture is used as the image
