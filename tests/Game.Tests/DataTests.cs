@@ -55,7 +55,7 @@ public class DataTests : FreshWorld
 		Assert.False(string.IsNullOrWhiteSpace((string)typeof(GameMain).GetField("m_Version", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main)));
 	}
 
-	// Job 7: the option screen lists countries by their text and finds each back by it, in every language.
+	// The option screen lists countries by their text and finds each back by it, in every language.
 	[Fact]
 	public void EachCountryIsFoundByItsNameInEveryLanguage()
 	{
@@ -67,7 +67,7 @@ public class DataTests : FreshWorld
 		}
 	}
 
-	// Job 22, revive: a robot with every part still pays for a continue, and more parts never cost less.
+	// Revive: a robot with every part still pays for a continue, and more parts never cost less.
 	[Fact]
 	public void ContinueCostCoversEveryUpgradeLevel()
 	{

@@ -6,7 +6,7 @@ using Xunit;
 [Collection("world")]
 public class MatchJobTests
 {
-	// Job 23: without a server the start ends in PopupConnectFail, whose single play starts a match against the bots
+	// Without a server the start ends in PopupConnectFail, whose single play starts a match against the bots
 	// that come in range. A finger held on the left half walks the robot over the map's floor, one dragged on the right
 	// half turns it to face a bot and taps there fire at it; leaving ends the match and, offline, reconnects, failing
 	// back to PopupConnectFail.
@@ -39,7 +39,7 @@ public class MatchJobTests
 		}
 	}
 
-	// Job 22: the lobby's start button enters a match through the server (matching, room, actors, load) and the
+	// The lobby's start button enters a match through the server (matching, room, actors, load) and the
 	// game plays it: the left half's stick walks the robot, whose moves go out in updatestate, and a tap on the right
 	// half fires a shoottest once its power time is over; a tap on the exit button asks to leave, which sends
 	// leave_request and goes back to the lobby.
@@ -75,7 +75,8 @@ public class MatchJobTests
 		}
 	}
 
-	// Job 22 between two players: with the server waiting for two, two games that press start meet in one match. A's
+	// Between two players: A's wait popup counts B joining the queue; with the server waiting for two, two games that
+	// press start meet in one match. A's
 	// robot walks to B's and its taps fire until B's falls, B's hp going down in both games; A is told of its kill and
 	// B gets its game_result in PopupResult. B's revive brings its robot back in both games, and leaving takes B to the
 	// lobby with the gold and the death in its record that the server counted.
@@ -159,7 +160,7 @@ public class MatchJobTests
 		w.Tap(World.RightHalf);
 	}
 
-	// Job 13: in single play, with the bots stopped, the robot walks to the nearest part that single play laid on the map
+	// In single play, with the bots stopped, the robot walks to the nearest part that single play laid on the map
 	// (streamed in around the robot by PlayManager's range), again and again; SinglePlay.DoParts raises its parts to the
 	// upgrade count, and the first attack or armor upgrade (skill 7 or 12) plays on the match's upgrade list and joins
 	// the robot's upgrades.

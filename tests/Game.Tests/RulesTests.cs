@@ -92,7 +92,7 @@ public class RulesTests : FreshWorld
 		Assert.Same(own, text.font);
 	}
 
-	// Job 8: the settings kept in LocalPrefs come back when the game starts again.
+	// The settings kept in LocalPrefs come back when the game starts again.
 	[Fact]
 	public void SettingsSurviveARestart()
 	{
@@ -109,7 +109,7 @@ public class RulesTests : FreshWorld
 		Assert.Equal(1, GameManager.Instance.MinimapToggle);
 	}
 
-	// Jobs 12 and 15: unlocks and records are kept per robot, by the last digit of its id.
+	// Unlocks and records are kept per robot, by the last digit of its id.
 	[Fact]
 	public void RobotRecordsAddUpAndKeepTheBestMatch()
 	{
@@ -150,7 +150,7 @@ public class RulesTests : FreshWorld
 		finally { MyAssetData.OnAssetChanged = null; }
 	}
 
-	// Job 20: the leaderboard asks page after page of ten, per mode and robot.
+	// The leaderboard asks page after page of ten, per mode and robot.
 	[Fact]
 	public void RankPagesCountTenEntriesPerModeAndRobot()
 	{
@@ -232,7 +232,7 @@ public class RulesTests : FreshWorld
 		Assert.Equal(data.Length, net.ParsePacket(data, 0, data.Length));
 	}
 
-	// Job 22: match packets wait for the game scene; matchmaking ones do not; a failed match drops the waiting ones.
+	// Match packets wait for the game scene; matchmaking ones do not; a failed match drops the waiting ones.
 	[Fact]
 	public void MatchPacketsWaitForTheSceneAndAFailedMatchDropsThem()
 	{

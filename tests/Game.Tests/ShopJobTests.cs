@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 14 to 21 and 24 of JOBS.md: helper bot, record, shop, roulette, ads, ranking, flag, screenshot.
+// The lobby's services: helper bot, record, shop, roulette, ads, ranking, flag, screenshot.
 [Collection("world")]
 public class ShopJobTests
 {

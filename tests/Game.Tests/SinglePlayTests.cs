@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The rules single play rests on (issue 9): SinglePlay's damage, drops, parts and result hash; AIControl's choices.
+// The rules single play rests on: SinglePlay's damage, drops, parts and result hash; AIControl's choices.
 [Collection("world")]
 public class SinglePlayTests
 {

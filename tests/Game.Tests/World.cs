@@ -33,7 +33,7 @@ public sealed class World : IDisposable
 	}
 
 	// Starts the game with no server (port 1 answers nothing): the start ends in PopupConnectFail, whose single play
-	// button starts a match against the bots, as job 23 does.
+	// button starts a match against the bots.
 	public static World SinglePlay()
 	{
 		World w = new World();
