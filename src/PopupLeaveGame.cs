@@ -148,10 +148,10 @@ public class PopupLeaveGame : SPController
     {
         // The value is snapped, then written back to the slider. Writing it back can fire this
         // handler again, but the already-snapped value should snap to itself and not change.
-        float num = PlayManager.Instance.SlideSnap(m_MouseSlider.value);
-        m_MouseSlider.value = num;
+        float sensitive = PlayManager.Instance.SlideSnap(m_MouseSlider.value);
+        m_MouseSlider.value = sensitive;
         // The snapped value is truncated to int for storage and display, e.g. 37.0 shows "37%".
-        PlayManager.Instance.m_PlayerControl.OptionSensitive = (int)num;
-        m_TextSensitive.text = (int)num + "%";
+        PlayManager.Instance.m_PlayerControl.OptionSensitive = (int)sensitive;
+        m_TextSensitive.text = (int)sensitive + "%";
     }
 }

@@ -170,15 +170,14 @@ public class PopupOption : SPController
     {
         // The results include m_ListRoot itself, which is skipped. Destroy is deferred, so the old
         // slots still exist in this frame.
-        Transform[] componentsInChildren = m_ListRoot.GetComponentsInChildren<Transform>();
-        foreach (Transform transform in componentsInChildren)
+        foreach (Transform child in m_ListRoot.GetComponentsInChildren<Transform>())
         {
-            if (!(transform == m_ListRoot))
+            if (child != m_ListRoot)
             {
-                UnityEngine.Object.Destroy(transform.gameObject);
+                UnityEngine.Object.Destroy(child.gameObject);
             }
         }
-        Language[] array = new Language[]
+        Language[] languages = new Language[]
         {
             Language.kr,
             Language.en,
@@ -197,21 +196,21 @@ public class PopupOption : SPController
             Language.vn,
             Language.ia
         };
-        for (int j = 0; j < array.Length; j++)
+        for (int j = 0; j < languages.Length; j++)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(m_PrefabLanguageSlot);
-            UIOptionLanguageSlot component = gameObject.GetComponent<UIOptionLanguageSlot>();
+            GameObject slotObject = UnityEngine.Object.Instantiate<GameObject>(m_PrefabLanguageSlot);
+            UIOptionLanguageSlot component = slotObject.GetComponent<UIOptionLanguageSlot>();
             if (component != null)
             {
                 component.transform.SetParent(m_ListRoot);
                 component.transform.localScale = new Vector3(1f, 1f, 1f);
-                component.Init(array[j]);
-                if (array[j] == Language.vn)
+                component.Init(languages[j]);
+                if (languages[j] == Language.vn)
                 {
                     // Vietnamese slot text uses the font stored as m_ThFont.
                     component.m_TextCountry.font = GameMain.Instance.m_ThFont;
                 }
-                Language para = array[j];
+                Language para = languages[j];
                 // Copying to para gives each closure its own language instead of the loop
                 // variable.
                 component.m_Button.onClick.AddListener(delegate
@@ -224,29 +223,28 @@ public class PopupOption : SPController
 
     private void UpdateCountryList()
     {
-        Transform[] componentsInChildren = m_CountryListRoot.GetComponentsInChildren<Transform>();
-        foreach (Transform transform in componentsInChildren)
+        foreach (Transform child in m_CountryListRoot.GetComponentsInChildren<Transform>())
         {
-            if (!(transform == m_CountryListRoot))
+            if (child != m_CountryListRoot)
             {
-                UnityEngine.Object.Destroy(transform.gameObject);
+                UnityEngine.Object.Destroy(child.gameObject);
             }
         }
-        List<string> list = new List<string>();
-        foreach (KeyValuePair<int, Country> keyValuePair in TableManager.Instance.m_Country)
+        List<string> names = new List<string>();
+        foreach (KeyValuePair<int, Country> entry in TableManager.Instance.m_Country)
         {
             // The "UNIVERSE" entry is left out of the sorted list, and the country with id 1 is
             // placed first. If id 1 is also a named country, it appears twice.
-            if (!(keyValuePair.Value.code == "UNIVERSE"))
+            if (entry.Value.code != "UNIVERSE")
             {
-                list.Add(StringUtil.GetIngameText(keyValuePair.Value.lan));
+                names.Add(StringUtil.GetIngameText(entry.Value.lan));
             }
         }
-        list.Sort();
+        names.Sort();
         CreateCountrySlot(StringUtil.GetIngameText(TableManager.Instance.GetCountry(1).lan));
-        for (int j = 0; j < list.Count; j++)
+        for (int j = 0; j < names.Count; j++)
         {
-            CreateCountrySlot(list[j]);
+            CreateCountrySlot(names[j]);
         }
     }
 
@@ -255,8 +253,8 @@ public class PopupOption : SPController
         // The slot is looked up by its localized name, so two countries with the same text resolve
         // to one entry.
         Country countryLan = TableManager.Instance.GetCountryLan(lan);
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(m_PrefabCountrySlot);
-        UIOptionCountrySlot component = gameObject.GetComponent<UIOptionCountrySlot>();
+        GameObject slotObject = UnityEngine.Object.Instantiate<GameObject>(m_PrefabCountrySlot);
+        UIOptionCountrySlot component = slotObject.GetComponent<UIOptionCountrySlot>();
         if (component != null)
         {
             component.transform.SetParent(m_CountryListRoot);
@@ -415,24 +413,23 @@ public class PopupOption : SPController
 
     private void OpenSupport()
     {
-        string value = string.Empty;
         // The OS type sent is always "aos".
-        value = "aos";
+        string osType = "aos";
         string deviceUniqueIdentifier = SystemInfo.deviceUniqueIdentifier;
         string userCode = GameManager.Instance.UserCode;
         string operatingSystem = SystemInfo.operatingSystem;
         string version = GameMain.Instance.Version;
         string nickname = GameManager.Instance.m_MyAssetData.GetString(AssetType.nickname);
         // Each value is URL-escaped separately, so symbols in the nickname do not break the query.
-        string text = "http://support.example/help/consult?gameCode=warbotio&consultCn=" + WWW.EscapeURL(userCode) + "&consultUserPinId=" + WWW.EscapeURL(nickname) + "&device=" + WWW.EscapeURL(deviceUniqueIdentifier) + "&osType=" + WWW.EscapeURL(value) + "&osVersion=" + WWW.EscapeURL(operatingSystem) + "&gameVersion=" + WWW.EscapeURL(version);
-        Application.OpenURL(text);
+        string url = "http://support.example/help/consult?gameCode=warbotio&consultCn=" + WWW.EscapeURL(userCode) + "&consultUserPinId=" + WWW.EscapeURL(nickname) + "&device=" + WWW.EscapeURL(deviceUniqueIdentifier) + "&osType=" + WWW.EscapeURL(osType) + "&osVersion=" + WWW.EscapeURL(operatingSystem) + "&gameVersion=" + WWW.EscapeURL(version);
+        Application.OpenURL(url);
     }
 
     public void SliderValueChange()
     {
-        float num = PlayManager.Instance.SlideSnap(m_MouseSlider.value);
-        m_MouseSlider.value = num;
-        PlayManager.Instance.m_PlayerControl.OptionSensitive = (int)num;
-        m_TextSensitive.text = (int)num + "%";
+        float sensitive = PlayManager.Instance.SlideSnap(m_MouseSlider.value);
+        m_MouseSlider.value = sensitive;
+        PlayManager.Instance.m_PlayerControl.OptionSensitive = (int)sensitive;
+        m_TextSensitive.text = (int)sensitive + "%";
     }
 }
