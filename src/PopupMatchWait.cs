@@ -34,8 +34,7 @@ public class PopupMatchWait : SPController
     public override void OnSet(object data)
     {
         base.OnSet(data);
-        PopupMatchWaitData popupMatchWaitData = (PopupMatchWaitData)data;
-        m_Gametype = popupMatchWaitData.gametype;
+        m_Gametype = ((PopupMatchWaitData)data).gametype;
     }
 
     public override void OnEnable()
@@ -45,21 +44,21 @@ public class PopupMatchWait : SPController
         {
             ClickCancel();
         });
-        // flag is computed but never read here.
-        bool flag = (m_Gametype != 1) ? GameManager.Instance.SurvivalEnterPossible() : GameManager.Instance.LastmanStandingEnterPossible();
-        DateTime time = (m_Gametype != 1) ? GameManager.Instance.m_SurvivalPivot : GameManager.Instance.m_LastmanStandingPivot;
-        int num = (m_Gametype != 1) ? GameManager.Instance.m_SurvivalOpencycle : GameManager.Instance.m_LastmanStandingOpencycle;
-        int num2 = (m_Gametype != 1) ? GameManager.Instance.m_SurvivalActivetime : GameManager.Instance.m_LastmanStandingActivetime;
+        // enterPossible is computed but never read here.
+        bool enterPossible = (m_Gametype != (int)GameConstants.GAMEMODE.LASTMANSTANDING) ? GameManager.Instance.SurvivalEnterPossible() : GameManager.Instance.LastmanStandingEnterPossible();
+        DateTime pivot = (m_Gametype != (int)GameConstants.GAMEMODE.LASTMANSTANDING) ? GameManager.Instance.m_SurvivalPivot : GameManager.Instance.m_LastmanStandingPivot;
+        int opencycle = (m_Gametype != (int)GameConstants.GAMEMODE.LASTMANSTANDING) ? GameManager.Instance.m_SurvivalOpencycle : GameManager.Instance.m_LastmanStandingOpencycle;
+        int activetime = (m_Gametype != (int)GameConstants.GAMEMODE.LASTMANSTANDING) ? GameManager.Instance.m_SurvivalActivetime : GameManager.Instance.m_LastmanStandingActivetime;
         // Seconds into the current open cycle. E.g. cycle 600 s, 1250 s since the pivot gives 50
-        // s. With activetime 120 the trigger is 70 s from now. num must not be 0, or the modulo
-        // throws.
-        int num3 = (int)(DateTime.Now - time).TotalSeconds % num;
+        // s. With activetime 120 the trigger is 70 s from now. opencycle must not be 0, or the
+        // modulo throws.
+        int cycleSeconds = (int)(DateTime.Now - pivot).TotalSeconds % opencycle;
         // If the cycle position is past activetime, the trigger is in the past, so the first
         // Update cancels immediately.
-        m_Trigger = DateTime.Now.AddSeconds((double)(num2 - num3));
+        m_Trigger = DateTime.Now.AddSeconds(activetime - cycleSeconds);
         m_TextMessage.text = StringUtil.GetIngameText("lobby_matchwait_" + m_Gametype);
         m_StartTime = DateTime.Now;
-        m_MatchingLimitTime = DateTime.Now.AddSeconds((double)TableManager.Instance.GetConst("MatchingTimeLimit").value);
+        m_MatchingLimitTime = DateTime.Now.AddSeconds(TableManager.Instance.GetConst("MatchingTimeLimit").value);
         m_People.SetValue(0);
         m_TextPeople.text = StringUtil.ToStringCostType(m_People.value);
         m_MinimumPlayer = 0;
@@ -68,23 +67,23 @@ public class PopupMatchWait : SPController
 
     private void Update()
     {
-        bool flag = false;
+        bool cancel = false;
         // DateTime.MinValue marks a timer as disarmed. Resetting it after firing keeps each timer
         // from sending more than once.
         if (m_Trigger != DateTime.MinValue && (m_Trigger - DateTime.Now).TotalSeconds < 0.0)
         {
             GameManager.Instance.MatchingCancelType = 1;
             m_Trigger = DateTime.MinValue;
-            flag = true;
+            cancel = true;
         }
         if (m_MatchingLimitTime != DateTime.MinValue && (m_MatchingLimitTime - DateTime.Now).TotalSeconds < 0.0)
         {
             GameManager.Instance.MatchingCancelType = 2;
             m_MatchingLimitTime = DateTime.MinValue;
-            flag = true;
+            cancel = true;
         }
         // If both timers expire in the same frame, one request is sent with cancel type 2.
-        if (flag)
+        if (cancel)
         {
             Protocol.WriteStream writeStream = GameManager.Instance.CreateStream("leave_request");
             GameManager.Instance.Send(writeStream);
