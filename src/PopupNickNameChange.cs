@@ -20,10 +20,9 @@ public class PopupNicknameChange : SPController
         // characterLimit counts chars. ValueChangeNickname also checks the UTF-8 byte length
         // against the same constant.
         m_InputField.characterLimit = (int)TableManager.Instance.GetConst("NicknameLength").value;
-        InputField inputField = m_InputField;
         // Combine adds a validator on every enable without removing the old one, so validators
         // pile up when the popup reopens.
-        inputField.onValidateInput = (InputField.OnValidateInput)Delegate.Combine(inputField.onValidateInput, new InputField.OnValidateInput(delegate(string input, int charIndex, char addedChar)
+        m_InputField.onValidateInput = (InputField.OnValidateInput)Delegate.Combine(m_InputField.onValidateInput, new InputField.OnValidateInput(delegate(string input, int charIndex, char addedChar)
         {
             string text = "0123456789abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ -_$~^@*(){}[]";
             // Returning '\0' tells InputField to reject the character.
@@ -59,8 +58,8 @@ public class PopupNicknameChange : SPController
     {
         string text = m_InputField.text;
         byte[] bytes = Encoding.UTF8.GetBytes(text);
-        int num = (int)TableManager.Instance.GetConst("NicknameLength").value;
-        if (bytes.Length > num)
+        int nicknameLength = (int)TableManager.Instance.GetConst("NicknameLength").value;
+        if (bytes.Length > nicknameLength)
         {
             // Reverts to the last accepted text when the byte length goes over the limit.
             m_InputField.text = m_TextPrev;

@@ -33,9 +33,9 @@ public class ScreenSpaceCanvas : MonoBehaviour {
 		panels.Sort (delegate (DepthUI x, DepthUI y) {
 			return x.depth.CompareTo(y.depth);
 		});
-		for (int num = 0; num < panels.Count; ++num) {
+		for (int i = 0; i < panels.Count; ++i) {
             // Lower depth gets a lower sibling index, so it is drawn behind higher ones.
-            panels[num].transform.SetSiblingIndex(num);
+            panels[i].transform.SetSiblingIndex(i);
 		}
 	}
 }
