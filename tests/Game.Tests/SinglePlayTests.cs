@@ -42,6 +42,9 @@ public class SinglePlayTests
 			Player me = PlayManager.Instance.FindPlayer();
 			Player bot = Bot(w);
 			me.SingleCritical = 0;
+			// Parts that single play lays around the robot may have been picked up while the bots came in range.
+			me.SinglePartsAtk = 0;
+			bot.SinglePartsDef = 0;
 			Shoot(me, bot);
 			Assert.Equal(190, bot.Hp);
 			me.SinglePartsAtk = 20;
