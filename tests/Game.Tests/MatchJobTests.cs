@@ -76,10 +76,9 @@ public class MatchJobTests
 	}
 
 	// Between two players: A's wait popup counts B joining the queue; with the server waiting for two, two games that
-	// press start meet in one match. A's
-	// robot walks to B's and its taps fire until B's falls, B's hp going down in both games; A is told of its kill and
-	// B gets its game_result in PopupResult. B's revive brings its robot back in both games, and leaving takes B to the
-	// lobby with the gold and the death in its record that the server counted.
+	// press start meet in one match. A's robot walks to B's and its taps fire until B's falls, B's hp going down in both
+	// games; A is told of its kill and B gets its game_result in PopupResult. B's revive brings its robot back in both
+	// games, and leaving takes B to the lobby with the gold and the death in its record that the server counted.
 	[Fact]
 	public void TwoGamesMeetInOneMatch()
 	{
