@@ -10,7 +10,7 @@ public class SinglePlayTests
 	// A bot that came in range, out of its power time, with every bot's AI stopped and standing so nothing else hits.
 	internal static Player Bot(World w)
 	{
-		w.RunUntil(() => Bots().Any(p => !p.IsPowerTime() && !p.IsDead()), 10f);
+		w.RunUntil(() => Bots().Any(InPlay), 10f);
 		foreach (Player p in Bots()) PlayManager.Instance.SetBotEnable(p.Id, false);
 		// A bot stands once its stick has been let go for more than 0.125 s.
 		for (int i = 0; i < 5; i++)
@@ -18,12 +18,15 @@ public class SinglePlayTests
 			foreach (Player p in Bots()) p.Walk(0f, 0f);
 			Loop.Frame();
 		}
-		Player bot = Bots().First(p => !p.IsPowerTime() && !p.IsDead());
+		Player bot = Bots().First(InPlay);
 		bot.UpdateHpRecovery(200);
 		return bot;
 	}
 
 	internal static Player[] Bots() { return UnityEngine.Object.FindObjectsOfType<Player>().Where(p => p.Puppet).ToArray(); }
+
+	// A robot that shots hurt: alive and out of its power time.
+	static bool InPlay(Player p) { return !p.IsPowerTime() && !p.IsDead(); }
 
 	static int Items(params int[] ids) { return UnityEngine.Object.FindObjectsOfType<SpawnItem>().Count(s => s.gameObject.activeInHierarchy && ids.Contains(s.SpawnItemdId)); }
 
@@ -82,8 +85,8 @@ public class SinglePlayTests
 
 			// Kills that land while the medal of a new grade plays (1.6 s) all count: 4 + 3 crosses the first grade (5).
 			GameManager.Instance.m_MyAssetData.SetInt(AssetType.kill, 4);
-			w.RunUntil(() => Bots().Count(p => !p.IsPowerTime() && !p.IsDead()) >= 3, 10f);
-			foreach (Player other in Bots().Where(p => !p.IsPowerTime() && !p.IsDead()).Take(3))
+			w.RunUntil(() => Bots().Count(InPlay) >= 3, 10f);
+			foreach (Player other in Bots().Where(InPlay).Take(3))
 			{
 				other.UpdateHpRecovery(5);
 				Shoot(me, other);
