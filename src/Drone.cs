@@ -154,11 +154,11 @@ public class Drone : MonoBehaviour {
 
         m_DroneGrenedebullet.SetActive(false);
 
+        m_Owner             = PlayManager.Instance.FindPlayer(owner);
         // A state of 0 plays the start clip. Any other state plays normal idle.
         PlayAnimaition(m_Type, state == 0 ? 0 : 1);
         PlayBoost(2);
 
-        m_Owner             = PlayManager.Instance.FindPlayer(owner);
         transform.position  = m_Owner.transform.position;
         // Offsets the wander phase by drone id so that several drones do not trace the same path.
         // Id 41 adds 41 % 40 * 2.7 = 2.7 seconds, and the offsets repeat every 40 ids.

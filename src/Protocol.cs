@@ -268,6 +268,7 @@ public class Protocol : ScriptableObject
 		{
 			_VALUE v = new _VALUE();
 			v.iv = iv;
+			v.uv = (uint)iv;
 			SetValue(Find(id), v);
 		}
 
@@ -375,6 +376,7 @@ public class Protocol : ScriptableObject
 						}
 						break;
 					case _ELEMENT._TYPE._INT64:
+						buff.AppendZigZag(v.iv64);
 						break;
 					case _ELEMENT._TYPE._FLOAT16:
 						break;
@@ -394,6 +396,8 @@ public class Protocol : ScriptableObject
 						buff.Append((int)(v.fv * 65536f));
 						break;
 					case _ELEMENT._TYPE._BINARY_ARRAY:
+						buff.Append((uint)v.barr.Length);
+						buff.Append(v.barr);
 						break;
 					case _ELEMENT._TYPE._STRING:
 						// Null-terminated UTF-8, so sv must be non-null and free of '\0', or the

@@ -33,6 +33,7 @@ public class ProtocolTests
 	{
 		Protocol p = Make(E("a", _ELEMENT._TYPE._BOOL), E("b", _ELEMENT._TYPE._BOOL), E("n", _ELEMENT._TYPE._INT4),
 			E("i", _ELEMENT._TYPE._INT32), E("c", _ELEMENT._TYPE._BOOL), E("f", _ELEMENT._TYPE._FLOAT),
+			E("big", _ELEMENT._TYPE._INT64, 0, new _VALUE { iv64 = -5000000000 }), E("bin", _ELEMENT._TYPE._BINARY_ARRAY, 0, new _VALUE { barr = new byte[] { 1, 0, 255 } }),
 			E("s", _ELEMENT._TYPE._STRING), E("arr", _ELEMENT._TYPE._INT32_ARRAY));
 		WriteStream w = p.CreateStream("msg");
 		w.Write("a", true); w.Write("b", false); w.Write("n", 13); w.Write("i", -300); w.Write("c", true);
@@ -47,6 +48,14 @@ public class ProtocolTests
 		Assert.Equal(1.5f, r.GetFloat("f"));
 		Assert.Equal("로봇 nick", r.GetString("s"));
 		Assert.Equal(new[] { 0, -1, 70000 }, r.GetIntArray("arr"));
+		// No Write takes a long or bytes, so these go out as their defaults.
+		Assert.Equal(-5000000000, r.GetInt64("big"));
+		Assert.Equal(new byte[] { 1, 0, 255 }, r.GetBytes("bin"));
+
+		// An unsigned field goes out as a plain varint of the int written: 300 is 0xAC 0x02.
+		WriteStream u = Make(E("u", _ELEMENT._TYPE._UINT32)).CreateStream("msg");
+		u.Write("u", 300);
+		Assert.Equal(new byte[] { 3, 7, 0xAC, 0x02 }, u.MakeStream(0));
 	}
 
 	[Fact]
